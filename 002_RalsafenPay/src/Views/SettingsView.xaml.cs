@@ -1,0 +1,37 @@
+using System.Windows;
+using System.Windows.Controls;
+using CommunityToolkit.Mvvm.DependencyInjection;
+using Wpf.Ui.Controls;
+using Ralsafen.Pay.ViewModels;
+using ft = Ralsafen.Pay.Properties.Strings;
+
+namespace Ralsafen.Pay.Views;
+
+/// <summary>
+/// Interaction logic for SettingsView.xaml
+/// </summary>
+public partial class SettingsView : Page
+{
+    public SettingsView()
+    {
+        InitializeComponent();
+        DataContext = Ioc.Default.GetRequiredService<SettingsViewModel>();
+    }
+
+    private async void Button_Click(object sender, RoutedEventArgs e)
+    {
+        // Skips saving if the DataContext was replaced with another type.
+        if (DataContext is not SettingsViewModel vm)
+        {
+            return;
+        }
+        await vm.SaveCommand.ExecuteAsync(null).ConfigureAwait(false);
+        // HasErrors is read after the save, so it reflects that save's validation.
+        if (vm.HasErrors)
+        {
+            await snackbar.ShowAsync(ft.Error, ft.ValidationError);
+            return;
+        }
+        await snackbar.ShowAsync(ft.Success, ft.SuccessSaved);
+    }
+}

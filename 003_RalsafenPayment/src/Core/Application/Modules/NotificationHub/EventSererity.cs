@@ -1,0 +1,13 @@
+namespace Ralsafen.Payment.Core.Application.Modules.NotificationHub
+{
+    /// <summary>
+    /// Values 2 is left out of the numbering.
+    /// </summary>
+    public enum EventSererity
+    {
+        Success = 0,
+        Error = 1,
+        Warning = 3,
+        Info = 4,
+    }
+}

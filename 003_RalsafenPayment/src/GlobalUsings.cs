@@ -1,0 +1,6 @@
+global using Ralsafen.Payment.Data.Entities;
+global using Ralsafen.Payment.Data.Abstractions;
+global using Ralsafen.Payment.Data.Models;
+global using Microsoft.EntityFrameworkCore;
+
+global using Serilog;

@@ -1,0 +1,11 @@
+namespace Ralsafen.Payment.Data.Entities;
+
+public enum PosTransactionState
+{
+    /// <summary>
+    /// A transaction starts at Created and ends as Success or Failed.
+    /// </summary>
+    Created = 0,
+    Success = 1,
+    Failed = 2
+}
