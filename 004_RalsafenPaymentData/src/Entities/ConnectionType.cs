@@ -5,7 +5,7 @@ namespace Ralsafen.Payment.Data.Entities;
 /// </summary>
 public enum ConnectionType
 {
-    COM = 0,
-    TCP = 1,
-    HTTP = 2
+    Serial = 0,
+    Tcp = 1,
+    Drivers = 2
 }

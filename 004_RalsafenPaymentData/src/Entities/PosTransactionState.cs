@@ -7,5 +7,8 @@ public enum PosTransactionState
     /// </summary>
     Created = 0,
     Success = 1,
-    Failed = 2
+    Failed = 2,
+    Approved = Success,
+    Rejected = Failed,
+    Fail = Failed
 }

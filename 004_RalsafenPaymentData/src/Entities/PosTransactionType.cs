@@ -9,4 +9,8 @@ public enum PosTransactionType
     Refound = 1,
     Cancel = 2,
     ForceCancel = 3,
+    Refund = Refound,
+    Return = Refound,
+    Void = Cancel,
+    Authorize = 4,
 }

@@ -27,5 +27,15 @@ public enum PrinterType
     ServusSystem990 = 302,
 
     // Облік БПОЗ1
-    BPOS1 = 303
+    BPOS1 = 303,
+
+    /// <summary>
+    /// The printers whose shift OrderService.OpenShift opens (OpenShiftSupport).
+    /// </summary>
+    Gambit = Dalsanor,
+    VirtualPrinter = EMULATOR,
+    /// <summary>
+    /// The last printer number; terminals start at 300.
+    /// </summary>
+    Custom = 299
 }

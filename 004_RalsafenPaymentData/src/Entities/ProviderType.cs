@@ -9,5 +9,7 @@ public enum ProviderType
     Vchasno = 10,
     PosTerminal = 20,
     Dalsanor = 30,
-    DalsanorEmulator = 40
+    DalsanorEmulator = 40,
+    Cpos = PosTerminal,
+    DalsanorProvider = Dalsanor
 }

@@ -11,5 +11,8 @@ public enum ReceiptType
     ServiceReceipt = 40,
     OpenShift = 50,
     NullReceipt = 51,
-    DuplicateReceipt = 52
+    DuplicateReceipt = 52,
+    Receipt = FiscalSale,
+    POS = FiscalSale,
+    OpenCashShift = OpenShift
 }

@@ -10,5 +10,9 @@ public enum PaymentOperationKind
     Return = 2,
     Cancel = 3,
     Unknonw = 4,
-    ForceCancel = 5
+    ForceCancel = 5,
+    Refund = Return,
+    Void = Cancel,
+    PreAuthentication = 6,
+    Preauth = PreAuthentication
 }

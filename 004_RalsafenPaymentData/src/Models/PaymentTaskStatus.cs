@@ -9,5 +9,7 @@ public enum PaymentTaskStatus
     Begin = 10,
     AlreadyExist = 20,
     Error = 30,
-    Success = 40
+    Success = 40,
+    Printed = Success,
+    Paid = AlreadyExist
 }
