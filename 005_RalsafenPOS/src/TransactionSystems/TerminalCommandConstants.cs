@@ -65,6 +65,7 @@ public enum TerminalOperation : int
 public enum TerminalDataTypes : byte
 {
     STX = 0x02, /* Маркер  начала пакета – STX */
+    ENQ = 0x05, /* Запит сеансу – ENQ */
     ACK = 0x06, /* Подтверждение - ACK */
     EOT = 0x04, /* Завершение сеанса связи – EOT */
     DC4 = 0x14, /* Повтор предыдущего сообщения – DC4 */
@@ -90,4 +91,12 @@ internal enum ProtocolSymbols : byte
     /// ASCII FS (0x1C), which divides one field from the next.
     /// </summary>
     FieldSeparator = 28,
+}
+
+internal enum Symbols : byte
+{
+    /// <summary>
+    /// FS, written after a field when another one follows.
+    /// </summary>
+    FS = 28,
 }

@@ -3,7 +3,6 @@ using System.Buffers;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
-using Ralsafen.POS.Privat24.Tcp;
 using Microsoft.Extensions.Logging;
 using Ralsafen.POS.TransactionSystems.Serial;
 using Ralsafen.POS.TransactionSystems.Tcp;

@@ -5,7 +5,7 @@ using Microsoft.Extensions.Logging;
 
 namespace Ralsafen.POS.Privat24.Tcp;
 
-internal partial class TcpTransportProvider : PrivatJsonTransportProvider
+internal partial class TcpTransportProvider : PrivatJsonTransportProvider, ITransportProvider
 {
     /// <summary>
     /// Only parses the address and builds the endpoint; no connection is opened until StartAsync.

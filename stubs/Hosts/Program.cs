@@ -1,0 +1,19 @@
+// Starts every stand-in of the program's outside world on this machine, each on the port its setting
+// gives (appsettings.json, section StandIns).
+using Ralsafen.Stubs.Hosts;
+
+var settings = new ConfigurationBuilder()
+    .AddJsonFile(Path.Combine(AppContext.BaseDirectory, "appsettings.json"))
+    .AddCommandLine(args)
+    .Build()
+    .GetSection("StandIns");
+
+using var stop = new CancellationTokenSource();
+Console.CancelKeyPress += (_, e) => { e.Cancel = true; stop.Cancel(); };
+
+var transactionSystem = new TransactionSystemTerminal(settings["TransactionSystem:Host"]!, settings.GetValue<int>("TransactionSystem:Port"));
+var privat24 = new Privat24Terminal(settings.GetValue<int>("Privat24Port"));
+Console.WriteLine($"TransactionSystem terminal connects to {settings["TransactionSystem:Host"]}:{settings["TransactionSystem:Port"]}");
+Console.WriteLine($"Privat24 terminal listens on 127.0.0.1:{settings["Privat24Port"]}");
+
+await Task.WhenAll(transactionSystem.RunAsync(stop.Token), privat24.RunAsync(stop.Token));
