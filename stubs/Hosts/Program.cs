@@ -16,4 +16,7 @@ var privat24 = new Privat24Terminal(settings.GetValue<int>("Privat24Port"));
 Console.WriteLine($"TransactionSystem terminal connects to {settings["TransactionSystem:Host"]}:{settings["TransactionSystem:Port"]}");
 Console.WriteLine($"Privat24 terminal listens on 127.0.0.1:{settings["Privat24Port"]}");
 
-await Task.WhenAll(transactionSystem.RunAsync(stop.Token), privat24.RunAsync(stop.Token));
+var dalsanor = DalsanorService.Create(settings["Dalsanor:Url"]!, settings["Dalsanor:Name"]!, settings["Dalsanor:Password"]!);
+Console.WriteLine($"Dalsanor service listens on {settings["Dalsanor:Url"]}");
+
+await Task.WhenAll(transactionSystem.RunAsync(stop.Token), privat24.RunAsync(stop.Token), dalsanor.RunAsync(stop.Token));

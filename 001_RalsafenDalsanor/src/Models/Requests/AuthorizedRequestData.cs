@@ -1,14 +1,20 @@
-using Ralsafen.Dalsanor.Models.Common;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 
 namespace Ralsafen.Dalsanor.Models.Requests
 {
     /// <summary>
-    /// Serializes only the credentials, as plain "login" and "password" JSON fields.
+    /// Request body for calls that send the access token obtained from login.
     /// </summary>
-    public record AuthorizedRequestData(
-    [property: JsonPropertyName("login")] string Login,
-    [property: JsonPropertyName("password")] string Password
-);
+    public class AuthorizedRequestData : BaseDalsanorRequestData
+    {
+        public AuthorizedRequestData(string accessToken, DalsanorChecktype checktype) : base(checktype)
+        {
+            AccessToken = accessToken;
+        }
+
+        [JsonPropertyName("access_token")]
+        public string AccessToken
+        { get; init; }
+    }
 }

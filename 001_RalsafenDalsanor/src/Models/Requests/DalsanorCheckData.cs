@@ -1,20 +1,21 @@
+using System.Text.Json;
 using System.Text.Json.Serialization;
 
 namespace Ralsafen.Dalsanor.Models.Requests
 {
-    public record class DalsanorCheckData
+    public class DalsanorCheckData
     {
         /// <summary>
-        /// The check type is fixed at construction, because CheckType has no setter.
+        /// Getter-only with no JsonConstructor, so this is written out but cannot be read back from
+        /// JSON.
         /// </summary>
+        [JsonPropertyName("check_type")]
+        public DalsanorChecktype CheckType { get; }
+
+
         public DalsanorCheckData(DalsanorChecktype checktype)
         {
             CheckType = checktype;
         }
-
-        [JsonPropertyName("check_type")]
-        public DalsanorChecktype CheckType { get; }
-
-        private DalsanorReceipt _receipt { get; set; } = new();
     }
 }

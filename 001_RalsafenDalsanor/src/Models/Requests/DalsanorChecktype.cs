@@ -1,20 +1,21 @@
 namespace Ralsafen.Dalsanor.Models.Requests
 {
     /// <summary>
-    /// Values are written as integers, so the explicit numbers, gaps included, must stay as they
-    /// are.
+    /// Values are sent as numbers because no string converter is applied; renumbering a member
+    /// changes the wire value.
     /// </summary>
     public enum DalsanorChecktype
     {
-        Sell = 1,        // Приход
-        Refund = 2,      // Возврат
-        DoSell = 3,      // Продажа
-        DoRefund = 4,     // Возврат прихода
-        NarrowDoSell = 9,      // Узаланган продажа
-        NarrowDoRefund = 10,     // Узаланган Возврат прихода
-        NarrowDoCredit = 25,    // Узаланган Кредит
-        NarrowSell = 22,      // Узаланган Приход
-        NarrowRefund = 23,      // Узаланган Возврат
-        NarrowCredit = 24,      // Узаланган Кредит
+        Sale = 1,
+        XReport = 12,
+        ZReport = 13,
+        ShiftStatus = 14,
+        OpenShift = 15,
+
+        Login = 40,
+
+        GetInfo = 41,
+
+        Return = 100
     }
 }

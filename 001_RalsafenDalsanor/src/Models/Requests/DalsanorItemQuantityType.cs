@@ -32,6 +32,8 @@ namespace Ralsafen.Dalsanor.Models.Requests
         /// Represents a code used for credit payments.
         /// </summary>
         CrediPayment = 5,
+
+        Traditional = PlainText,
     }
 
     /// <summary>
@@ -67,6 +69,8 @@ namespace Ralsafen.Dalsanor.Models.Requests
         /// <summary>
         /// Represents a measurement unit of volume, specifically cubic meters.
         /// </summary>
-        CubeMeters = 5
+        CubeMeters = 5,
+
+        Piece = Pieces
     }
 }

@@ -1,14 +1,26 @@
-using Ralsafen.Dalsanor.Models.Common;
+using System.Text.Json;
 using System.Text.Json.Serialization;
 
 namespace Ralsafen.Dalsanor.Models.Requests
 {
     /// <summary>
-    /// MachineNumber is a string here, so it is written as a JSON string.
+    /// Login body; the check type is fixed to Login and the credentials are sent as plain JSON
+    /// strings.
     /// </summary>
-    public record LoginRequestData(
-    [property: JsonPropertyName("login")] string Login,
-    [property: JsonPropertyName("password")] string Password,
-    [property: JsonPropertyName("machineNumber")] string MachineNumber
-);
+    public class LoginRequestData : BaseDalsanorRequestData
+    {
+        public LoginRequestData(string userName, string password) : base(DalsanorChecktype.Login)
+        {
+            Name = userName;
+            Password = password;
+        }
+
+        [JsonPropertyName("name")]
+        public string Name
+        { get; init; }
+
+        [JsonPropertyName("password")]
+        public string Password
+        { get; init; }
+    }
 }

@@ -1,4 +1,3 @@
-using Ralsafen.Dalsanor.Models.Common;
 using System.Text.Json.Serialization;
 
 namespace Ralsafen.Dalsanor.Models.Requests

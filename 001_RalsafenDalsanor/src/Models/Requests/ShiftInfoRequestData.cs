@@ -1,4 +1,3 @@
-using Ralsafen.Dalsanor.Models.Common;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 

@@ -1,16 +1,35 @@
-using Shared.Config;
+using System.Text.Json;
 using System.Text.Json.Serialization;
-using System.Threading.Channels;
 
 namespace Ralsafen.Dalsanor.Models.Requests
 {
+    public enum DocumentType
+    {
+        Sale = 0,
+        MoneyBack = 1,
+    }
+
+
     /// <summary>
-    /// Unset login and password are written as JSON null, and MachineNumber defaults to "1".
+    /// Body for sale and refund documents; it carries the token plus the receipt under tokenData.
     /// </summary>
-    public record TransactionRequestData(
-        [property: JsonPropertyName("data")] DalsanorCheckData Data,
-        [property: JsonPropertyName("login")] string? Login = null,
-        [property: JsonPropertyName("password")] string? Password = null,
-        [property: JsonPropertyName("machineNumber")] string? MachineNumber = "1"
-    );
+    public class TransactionRequestData : AuthorizedRequestData
+    {
+        public TransactionRequestData(string accessToken, DalsanorChecktype checktype) : base(accessToken, checktype)
+        {
+        }
+
+        /// <summary>
+        /// Left out of the JSON when null, so the field is sent only when set.
+        /// </summary>
+        [JsonPropertyName("int_ref")]
+        [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
+        public string IntRef
+        { get; init; }
+
+        [JsonPropertyName("tokenData")]
+        public DalsanorReceiptData TokenData
+        { get; init; }
+    }
+
 }
