@@ -18,5 +18,7 @@ Console.WriteLine($"Privat24 terminal listens on 127.0.0.1:{settings["Privat24Po
 
 var dalsanor = DalsanorService.Create(settings["Dalsanor:Url"]!, settings["Dalsanor:Name"]!, settings["Dalsanor:Password"]!);
 Console.WriteLine($"Dalsanor service listens on {settings["Dalsanor:Url"]}");
+var vchasno = VchasnoRegister.Create(settings["Vchasno:Url"]!, settings["Vchasno:Token"]!);
+Console.WriteLine($"Vchasno register listens on {settings["Vchasno:Url"]}");
 
-await Task.WhenAll(transactionSystem.RunAsync(stop.Token), privat24.RunAsync(stop.Token), dalsanor.RunAsync(stop.Token));
+await Task.WhenAll(vchasno.RunAsync(stop.Token), transactionSystem.RunAsync(stop.Token), privat24.RunAsync(stop.Token), dalsanor.RunAsync(stop.Token));
