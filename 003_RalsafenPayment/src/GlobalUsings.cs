@@ -1,5 +1,4 @@
 global using Ralsafen.Payment.Data.Entities;
-global using Ralsafen.Payment.Data.Abstractions;
 global using Ralsafen.Payment.Data.Models;
 global using Microsoft.EntityFrameworkCore;
 

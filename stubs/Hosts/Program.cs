@@ -20,5 +20,7 @@ var dalsanor = DalsanorService.Create(settings["Dalsanor:Url"]!, settings["Dalsa
 Console.WriteLine($"Dalsanor service listens on {settings["Dalsanor:Url"]}");
 var vchasno = VchasnoRegister.Create(settings["Vchasno:Url"]!, settings["Vchasno:Token"]!);
 Console.WriteLine($"Vchasno register listens on {settings["Vchasno:Url"]}");
+var booking = BookingServer.Create(settings["BookingServerUrl"]!);
+Console.WriteLine($"Booking server listens on {settings["BookingServerUrl"]}");
 
-await Task.WhenAll(vchasno.RunAsync(stop.Token), transactionSystem.RunAsync(stop.Token), privat24.RunAsync(stop.Token), dalsanor.RunAsync(stop.Token));
+await Task.WhenAll(booking.RunAsync(stop.Token), vchasno.RunAsync(stop.Token), transactionSystem.RunAsync(stop.Token), privat24.RunAsync(stop.Token), dalsanor.RunAsync(stop.Token));

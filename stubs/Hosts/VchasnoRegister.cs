@@ -8,7 +8,7 @@ using Kasa.Vchasno.Client.Models.Responses;
 
 namespace Ralsafen.Stubs.Hosts;
 
-public sealed class VchasnoRegister(string token, string checkAddress)
+public sealed class VchasnoRegister(string token)
 {
     private readonly Dictionary<string, object> _answers = [];
     private string _tag = "";
@@ -19,13 +19,16 @@ public sealed class VchasnoRegister(string token, string checkAddress)
     public static WebApplication Create(string url, string token)
     {
         var app = StandInWebApp.CreateBuilder(url).Build();
-        var register = new VchasnoRegister(token, $"{url.TrimEnd('/')}/check/");
-        app.MapPost("api/{operation}", (string operation, VchasnoRequest request) => register.Handle(operation, request));
-        app.MapPost("api/{group}/{operation}", (string group, string operation, VchasnoRequest request) => register.Handle($"{group}/{operation}", request));
+        var register = new VchasnoRegister(token);
+        app.MapPost("api/{operation}", (string operation, VchasnoRequest request, HttpRequest http) => register.Handle(operation, request, http));
+        app.MapPost("api/{group}/{operation}", (string group, string operation, VchasnoRequest request, HttpRequest http) => register.Handle($"{group}/{operation}", request, http));
         return app;
     }
 
-    public IResult Handle(string operation, VchasnoRequest request)
+    /// <summary>
+    /// The receipts' QR links point at this register's own address.
+    /// </summary>
+    public IResult Handle(string operation, VchasnoRequest request, HttpRequest http)
     {
         if (request.Token != token)
             return Results.Json(new Response<DefaultInfoResponse> { ResultAction = ResultActions.Error, ErrorText = "Невірний токен" }, statusCode: 401);
@@ -47,8 +50,8 @@ public sealed class VchasnoRegister(string token, string checkAddress)
                 "shift/open" => _openedAt.HasValue ? Refuse<DefaultInfoResponse>("Зміна вже відкрита") : OpenShift(),
                 "reports/x" => _openedAt.HasValue ? Ok<ReportResponse>(new()) : Refuse<ReportResponse>("Зміна не відкрита"),
                 "reports/z" => _openedAt.HasValue ? CloseShift() : Refuse<ReportResponse>("Зміна не відкрита"),
-                "receipts/sale" => Receipt(request.Receipt, 1),
-                "receipts/return" => Receipt(request.Receipt, -1),
+                "receipts/sale" => Receipt(request.Receipt, 1, $"{http.Scheme}://{http.Host}/check/"),
+                "receipts/return" => Receipt(request.Receipt, -1, $"{http.Scheme}://{http.Host}/check/"),
                 "safe/in" => Cash(request.ServiceCash?.Sum ?? 0),
                 "safe/out" => Cash(-(request.ServiceCash?.Sum ?? 0)),
                 _ => Refuse<DefaultInfoResponse>("Невідома операція"),
@@ -74,7 +77,7 @@ public sealed class VchasnoRegister(string token, string checkAddress)
     /// A sale (sign 1) or return (sign -1) on an open shift whose payments cover the rows' sum; its
     /// cash goes into or out of the safe.
     /// </summary>
-    private Response<ReceiptResponse> Receipt(Receipt? receipt, int sign)
+    private Response<ReceiptResponse> Receipt(Receipt? receipt, int sign, string checkAddress)
     {
         if (!_openedAt.HasValue)
             return Refuse<ReceiptResponse>("Зміна не відкрита");

@@ -41,7 +41,7 @@ public record DriverResult
         return new DriverResult(Success: false, ErrorText: response.ErrorText);
     }
 
-    public static DriverResult Failed(int ErrorCode, string ErrorText, int ErrorExCode, string ErrorExText)
+    public static DriverResult Failed(int ErrorCode, string ErrorText, int ErrorExCode, string? ErrorExText = null)
     {
         return new DriverResult(false, ErrorCode, ErrorText, ErrorExCode, ErrorExText);
     }

@@ -6,17 +6,17 @@ namespace Ralsafen.Payment.Core.Extensions;
 public static class DeviceExtensions
 {
     /// <summary>
-    /// Maps each supported printer model to its terminal protocol; any other model throws
+    /// Maps each terminal printer type to its terminal protocol; any other type throws
     /// NotImplementedException.
     /// </summary>
     public static TerminalProtocols GetTerminalProtocols(this Device device)
     {
         return device.PrinterType switch
         {
-            PrinterType.DatecsFP550 => TerminalProtocols.Datecs310,
-            PrinterType.DatecsFP700 => TerminalProtocols.DatecsMP700,
-            PrinterType.DatecsFMP350X => TerminalProtocols.DatecsMP350,
-            PrinterType.IncotexPP8000 => TerminalProtocols.Incotex1305,
+            PrinterType.PosTransactionSystem => TerminalProtocols.TransactionSystem,
+            PrinterType.PrivatBankJson => TerminalProtocols.PrivatBankJson,
+            PrinterType.ServusSystem990 => TerminalProtocols.ServusSystem990,
+            PrinterType.BPOS1 => TerminalProtocols.BPOS1,
             _ => throw new NotImplementedException()
         };
     }
@@ -25,7 +25,7 @@ public static class DeviceExtensions
     {
         // COM uses the configured baud rate, or 115200 when PortSpeed has no known mapping; every
         // other connection type goes over TCP with IP and port.
-        if (device.ConnectionType is ConnectionType.COM) return TerminalOptions.CreateSerial(device.ComPortName, FiscalPrinterPortSpeed.Get(device.PortSpeed)?.BaudRate ?? 115200);
+        if (device.ConnectionType is ConnectionType.Serial) return TerminalOptions.CreateSerial(device.ComPortName, FiscalPrinterPortSpeed.Get(device.PortSpeed)?.BaudRate ?? 115200);
         return TerminalOptions.CreateTcp(device.IpAddress, device.Port);
     }
 

@@ -1,7 +1,6 @@
 // ReSharper disable InconsistentLogPropertyNaming
 
 using System.Collections.Concurrent;
-using Ralsafen.Payment.Core.Application.Driver.Gambit.Abstractions;
 using Ralsafen.Payment.Core.Extensions;
 using Ralsafen.Payment.Data.Entities;
 using Ralsafen.Payment.Data.Models;

@@ -223,7 +223,7 @@ namespace Ralsafen.Payment.Core.Application.Driver
 
         public Task<bool> ValidateConnection()
         {
-            throw new NotSupportedException();
+            return _vchasnoProvider.VerifyConnectionAsync();
         }
     }
 }

@@ -1,6 +1,5 @@
 using Ralsafen.Payment.Data.Entities;
 using Ralsafen.POS;
-using Ralsafen.POS.Response;
 using System;
 using System.Collections.Generic;
 using System.Threading;

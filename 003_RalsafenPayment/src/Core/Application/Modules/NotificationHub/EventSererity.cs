@@ -9,5 +9,6 @@ namespace Ralsafen.Payment.Core.Application.Modules.NotificationHub
         Error = 1,
         Warning = 3,
         Info = 4,
+        Information = Info,
     }
 }

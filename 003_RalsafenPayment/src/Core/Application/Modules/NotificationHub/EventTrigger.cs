@@ -17,6 +17,19 @@ namespace Ralsafen.Payment.Core.Application.Modules.NotificationHub
         NullReceipt = 10,
         DuplicateReceipt = 11,
         Report = 12,
-        PeriodicReport = 13
+        PeriodicReport = 13,
+        DeviceConnected = DriverConnect,
+        ConnectionWithDevice = DriverConnect,
+        DeviceDisconnected = DriverDiscounnect,
+        DisconnectionWithDevice = DriverDiscounnect,
+        RemoteCommendStart = HubConnect,
+        ConnectionWithServer = HubConnect,
+        RemoteCommendStop = HubDisconnect,
+        DisconnectionWithServer = HubDisconnect,
+        NewReceipt = Receipt,
+        IntegratedReportPrinting = Report,
+        PeriodicalReportPrinting = PeriodicReport,
+        VoidReceiptPrinting = NullReceipt,
+        CopyLastReceiptPrinting = DuplicateReceipt
     }
 }

@@ -124,6 +124,7 @@ public class PosTransactionsCommandService : IPosTransactionsCommandService
                 PaymentOperationKind.Refund => PosTransactionType.Refund,
                 PaymentOperationKind.Void => PosTransactionType.Void,
                 PaymentOperationKind.PreAuthentication => PosTransactionType.Authorize,
+                PaymentOperationKind.ForceCancel => PosTransactionType.ForceCancel,
                 _ => throw new InvalidOperationException()
             }
         };

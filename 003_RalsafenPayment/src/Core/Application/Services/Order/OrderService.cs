@@ -1,15 +1,12 @@
 using System.Diagnostics.CodeAnalysis;
 using Kasa.Vchasno.Client.Models;
 using Ralsafen.Payment.Core.Application.Context;
-using Ralsafen.Payment.Core.Application.Data.Dto;
 using Ralsafen.Payment.Core.Application.Modules.NotificationHub;
 using Ralsafen.Payment.Core.Application.Queries.Devices;
-using Ralsafen.Payment.Core.Application.Queries.Receipts;
 using Ralsafen.Payment.Core.Application.Services.Receipts;
 using Ralsafen.Payment.Data.Entities;
 using Ralsafen.Payment.Data.Models;
 using Ralsafen.Payment.Services;
-using Ralsafen.Payment.Services.Models;
 using Microsoft.Extensions.Logging;
 
 namespace Ralsafen.Payment.Core.Application.Services.Order;
@@ -106,6 +103,10 @@ public partial class OrderService : IOrderService
     public async Task<DriverResult> XReport(IDriver driver)
     {
         var result = await driver.PrintXReport();
+        if (result.Success)
+        {
+            await _receiptsService.XReportAsync(driver);
+        }
         Notify(driver, result, EventTrigger.XReport);
         return result;
     }
@@ -238,7 +239,7 @@ public partial class OrderService : IOrderService
                         ReceiptId = receipt.Id,
                         ResultPaymentInformation = printinResult.Task.ResultPaymentInformation
                     };
-                    _notificationHubProvider.Fire(driver.CurrentDevice.Id, new NotificationEvent(EventTrigger.Receipt, EventSererity.Success, message: paymentTask.Format()));
+                    _notificationHubProvider.Fire(driver.CurrentDevice.Id, new NotificationEvent(EventTrigger.Receipt, EventSererity.Success, Message: paymentTask.Format()));
                     return new OrderResult(receipt, paymentTask, printinResult);
                 }
                 // A failed print is stored as Error; the next attempt goes through
@@ -252,7 +253,7 @@ public partial class OrderService : IOrderService
                     ErrorDetails = printinResult.Result.ErrorExText,
                     ReceiptId = receipt.Id
                 };
-                _notificationHubProvider.Fire(driver.CurrentDevice.Id, new NotificationEvent(EventTrigger.Receipt, EventSererity.Error, printinResult.Result, message: paymentTask.Format()));
+                _notificationHubProvider.Fire(driver.CurrentDevice.Id, new NotificationEvent(EventTrigger.Receipt, EventSererity.Error, printinResult.Result, Message: paymentTask.Format()));
                 return new OrderResult(receipt, paymentTask, printinResult);
             }
             paymentTask = paymentTask with
@@ -300,14 +301,14 @@ public partial class OrderService : IOrderService
     {
         if (receipt is not null)
         {
-            if ((receipt = await _receiptsService.ResetStatusAsync(receipt.Id, status: ReceiptSyncStatus.New, cancellationToken)) is null)
+            if ((receipt = await _receiptsService.ResetStatusAsync(receipt.Id, syncStatus: ReceiptSyncStatus.New, cancellationToken)) is null)
             {
-                return await _receiptsService.SaveAsync(paymentTask, driver, status: ReceiptSyncStatus.New, cancellationToken);
+                return await _receiptsService.SaveAsync(paymentTask, driver, syncStatus: ReceiptSyncStatus.New, cancellationToken);
             }
             return receipt;
         }
 
-        return await _receiptsService.SaveAsync(paymentTask, driver, status: ReceiptSyncStatus.New, cancellationToken);
+        return await _receiptsService.SaveAsync(paymentTask, driver, syncStatus: ReceiptSyncStatus.New, cancellationToken);
     }
 
 

@@ -2,6 +2,7 @@ using Kasa.Vchasno.Client;
 using Kasa.Vchasno.Client.Models;
 using Kasa.Vchasno.Client.Models.Requests;
 using Kasa.Vchasno.Client.Models.Responses;
+using Receipt = Kasa.Vchasno.Client.Models.Requests.Receipt;
 using System.Threading;
 using System.Threading.Tasks;
 

@@ -1,6 +1,7 @@
 using Kasa.Vchasno.Client.Models.Requests;
 using Ralsafen.Payment.Data.Entities;
 using Ralsafen.Payment.Data.Models;
+using Receipt = Kasa.Vchasno.Client.Models.Requests.Receipt;
 
 namespace Ralsafen.Payment.Core.Application.Services.Vchasno.ReciptFactory;
 
