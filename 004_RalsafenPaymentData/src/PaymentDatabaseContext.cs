@@ -27,7 +27,7 @@ public class PaymentDatabaseContext(DbContextOptions<PaymentDatabaseContext> opt
         modelBuilder.Entity<Receipt>(receipt =>
         {
             receipt.HasOne(x => x.Device).WithMany().HasForeignKey(x => x.DeviceId);
-            receipt.HasOne(x => x.PosTransaction).WithOne(x => x.Receipt).HasForeignKey<PosTransaction>(x => x.ReceiptId);
+            receipt.HasOne(x => x.PosTransaction).WithOne(x => x.Receipt).HasForeignKey<PosTransaction>(x => x.ReceiptId).OnDelete(DeleteBehavior.SetNull);
             receipt.HasMany(x => x.ReceiptGoods).WithOne(x => x.Receipt).HasForeignKey(x => x.ReceiptId);
             receipt.Property(x => x.Payment).HasConversion(
                 x => JsonSerializer.Serialize(x, ReceiptPaymentJsonContext.Default.ReceiptPayment),

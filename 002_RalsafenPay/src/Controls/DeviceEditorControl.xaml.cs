@@ -33,9 +33,9 @@ public partial class DeviceEditorControl
     private void ComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
     {
         if (DataContext is not DeviceEditViewModel vm) return;
-        // The Artsoft and Dalsanor families force the Drivers connection. Other families leave
-        // Drivers for Serial but keep any other choice.
-        if (vm.PrinterFamily is { Id: PrinterType.Artsoft } or { Id: PrinterType.Dalsanor })
+        // The Dalsanor families connect by neither TCP nor COM and force the Drivers connection.
+        // Other families leave Drivers for Serial but keep any other choice.
+        if (vm.PrinterFamily is { Id: PrinterType.DalsanorEmulator } or { Id: PrinterType.Dalsanor })
         {
             vm.ConnectionType = ConnectionType.Drivers;
             return;

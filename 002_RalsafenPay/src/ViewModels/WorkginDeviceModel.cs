@@ -324,6 +324,8 @@ public partial class WorkginDeviceModel : ObservableObject
                 if (driver is null)
                     return;
 
+                // Records the shift and its cashier; a Z report clears that cashier again.
+                await _orderService!.OpenShift(driver, CurrentCashier);
                 Started = true;
 
                 await UpdateData(driver);

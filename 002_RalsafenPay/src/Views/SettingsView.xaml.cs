@@ -16,6 +16,7 @@ public partial class SettingsView : Page
     {
         InitializeComponent();
         DataContext = Ioc.Default.GetRequiredService<SettingsViewModel>();
+        Loaded += (_, _) => ((SettingsViewModel)DataContext).LoadCommand.Execute(null);
     }
 
     private async void Button_Click(object sender, RoutedEventArgs e)

@@ -180,7 +180,7 @@ internal sealed class DalsanorProvider(
         // Waits seven seconds after a successful sale or refund before returning; failures return
         // at once.
         await Task.Delay(7_000);
-        return new DriverPaymentResult(task, deviceResult, result.Data!.DocumentNumber, longId: result.Data.LongId);
+        return new DriverPaymentResult(task, deviceResult, result.Data!.DocumentNumber, DalsanorReceiptNumber: result.Data.LongId);
     }
 
     /// <summary>

@@ -138,7 +138,7 @@ public sealed class PaymentJobProcessors : IDisposable, IAsyncDisposable {
                 {
                     await _receiptsService.SetStatusAsync(id, ReceiptSyncStatus.PrintReceipt);
                 }
-            }, default);
+            }, CancellationToken.None);
         }
     }
     /// <summary>

@@ -8,4 +8,6 @@ public enum PaymentJobStatus
     Created = 0,
     Started = 1,
     Finished = 2,
+    Running = Started,
+    Stop = Finished,
 }

@@ -16,7 +16,7 @@ namespace Ralsafen.Pay.Services.Provider
     /// disconnect.
     /// </summary>
     public sealed class ProviderFactory(ILoggerFactory loggerFactory, IArtsoftProviderFactory artsoftProviderFactory, INotificationHubProvider notificationHubProvider,
-        IPosTerminalCommands posTerminalCommands, IHttpClientFactory httpClientFactory) : IProviderFactory, IDisposable
+        IPosTerminalCommands posTerminalCommands, IHttpClientFactory httpClientFactory, IServiceProvider serviceProvider) : IProviderFactory, IDisposable
     {
         private readonly ConcurrentDictionary<DeviceDescriptor, IDriver> _providers = new();
 
@@ -44,6 +44,7 @@ namespace Ralsafen.Pay.Services.Provider
             {
                 ProviderType.DalsanorProvider => new DalsanorProvider(httpClientFactory, device, loggerFactory),
                 ProviderType.DalsanorEmulator => new DalsanorEmulatorProvider(device),
+                ProviderType.Vchasno => new VchasnoDriver(device, serviceProvider),
                 _ => new DefaultDriver(device!, artsoftProviderFactory, posTerminalCommands, loggerFactory),
             };
 

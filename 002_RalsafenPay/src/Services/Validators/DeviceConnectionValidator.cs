@@ -92,7 +92,7 @@ namespace Ralsafen.Pay.Services.Validators
             }
             catch (Exception e)
             {
-                LogError(e, _device?.Name, _device?.ConnectionType ?? ConnectionType.None);
+                LogError(e, _device?.Name, _device?.ConnectionType ?? default);
                 return new(false, false, true);
             }
             finally
@@ -122,11 +122,11 @@ namespace Ralsafen.Pay.Services.Validators
 
                 var devices = await _devicesQueryService.GetAllAsync(cts.Token);
                 // Rejects a second device on the same connection type and endpoint: the IP address
-                // for Ethernet, the COM port name for every other type. The device itself is
+                // for Tcp, the COM port name for every other type. The device itself is
                 // excluded by Id.
                 if (devices.Exists(x => x.Id != device.Id
                     && device.ConnectionType == x.ConnectionType
-                    && (device.ConnectionType == ConnectionType.Ethernet
+                    && (device.ConnectionType == ConnectionType.Tcp
                         ? device.IpAddress == x.IpAddress
                         : device.ComPortName == x.ComPortName)))
                 {

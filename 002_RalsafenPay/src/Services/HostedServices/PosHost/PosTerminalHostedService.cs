@@ -104,16 +104,16 @@ namespace Ralsafen.Pay.Services.HostedServices.PosHost
         var result = await _posTerminalCommands.ExecuteAsync(new PosTransactionCommand(device, amount, task, device.Id), broker.CancellationToken);
         // The payment may have completed on the terminal while the server link dropped or the
         // operation was cancelled; the result could not be reported, so a successful charge is
-        // reversed here.
+        // force-cancelled here by its session number.
         if (_hub is null || _hub.State != HubConnectionState.Connected || broker.CancellationToken.IsCancellationRequested)
         {
-          // A refund needs the session number of the original charge; without one nothing is
-          // reversed and the result is returned as is.
+          // A force cancel needs the session number of the original charge; without one nothing
+          // is reversed and the result is returned as is.
           if (result.IsSuccess && !string.IsNullOrEmpty(result.PosTransaction.SessionNumber))
           {
             task.Receipt.OriginalPaymentInformation = new Ralsafen.Payment.Data.Models.GambitPaymentInformation { SessionNumber = result.PosTransaction.SessionNumber };
-            task.Receipt.Kind = PaymentOperationKind.ReturnOfGoods;
-            // The refund uses CancellationToken.None so that a cancellation which triggered this
+            task.Receipt.Kind = PaymentOperationKind.ForceCancel;
+            // The force cancel uses CancellationToken.None so that a cancellation which triggered this
             // branch cannot also abort the reversal; null is returned because the server is not
             // reachable to receive a result.
             result = await _posTerminalCommands.ExecuteAsync(new PosTransactionCommand(device, amount, task, device.Id), CancellationToken.None);
