@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore;
 using Ralsafen.Payment.Core.Application.Context;
 using Ralsafen.Payment.Core.Application.Modules.PosTerminalHost;
 using Ralsafen.Payment.Core.Application.Modules.Reports;
@@ -62,6 +63,29 @@ public class QueryTests : IAsyncLifetime
         Assert.Null(await devices.GetByIdAsync(deleted.Id));
         Assert.Equal(3, (await devices.GetAllAsync()).Count);
         Assert.NotNull(printer);
+    }
+
+    [Fact]
+    public async Task DeletingADeviceTakesItsReceiptsAndUnlinksItsTerminalAndTransactions()
+    {
+        var terminal = await _core.AddDeviceAsync("Terminal", PrinterType.PosTransactionSystem);
+        var printer = await _core.AddDeviceAsync("Printer", PrinterType.Datecs, posTerminalId: terminal.Id);
+        await AddReceiptsAsync(printer, 1);
+        await using (var db = await _core.Factory.CreateDbContextAsync())
+        {
+            db.PosTransactions.Add(new PosTransaction { ReceiptId = (await db.Receipts.SingleAsync()).Id, Rrn = "1" });
+            await db.SaveChangesAsync();
+        }
+        var commands = _core.Get<IDevicesCommandService>();
+
+        await commands.RemoveAsync(terminal.Id);
+        Assert.Null((await _core.Get<IDevicesQueryService>().GetByIdAsync(printer.Id))!.PosTerminalId);
+        await commands.RemoveAsync(printer.Id);
+
+        await using var read = await _core.Factory.CreateDbContextAsync();
+        Assert.Empty(read.Devices);
+        Assert.Empty(read.Receipts);
+        Assert.Null((await read.PosTransactions.SingleAsync()).ReceiptId);
     }
 
     [Fact]
