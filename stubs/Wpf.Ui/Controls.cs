@@ -96,7 +96,7 @@ public class NavigationCompact : DockPanel
         SetDock(_menu, Dock.Left);
         Children.Add(_menu);
         Children.Add(_frame);
-        Items.CollectionChanged += (_, _) => _menu.ItemsSource = Items.ToList();
+        _menu.ItemsSource = Items;
         _menu.SelectionChanged += (_, _) =>
         {
             if (_menu.SelectedItem is NavigationItem { PageType: { } type })
