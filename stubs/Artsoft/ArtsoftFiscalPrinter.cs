@@ -182,9 +182,9 @@ public class ArtsoftFiscalPrinter(Device device) : IArtsoftProvider
     }
 
     /// <summary>
-    /// Reports are numbered from 0 to 9.
+    /// Reports are numbered from 0; a negative number names none.
     /// </summary>
-    public bool printReport(int type) => Ready() && (type is >= 0 and <= 9 || Refuse(WrongValue, "Unknown report"));
+    public bool printReport(int type) => Ready() && (type >= 0 || Refuse(WrongValue, "Unknown report"));
 
     /// <summary>
     /// Service cash in (positive) or out (negative, at most the cash in the drawer).

@@ -1,3 +1,4 @@
+// Part of the stand-ins of stubs/Hosts: the web server each stand-in server runs on.
 namespace Ralsafen.Stubs.Hosts;
 
 public static class StandInWebApp
