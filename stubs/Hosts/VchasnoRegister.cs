@@ -50,8 +50,8 @@ public sealed class VchasnoRegister(string token)
                 "shift/open" => _openedAt.HasValue ? Refuse<DefaultInfoResponse>("Зміна вже відкрита") : OpenShift(),
                 "reports/x" => _openedAt.HasValue ? Ok<ReportResponse>(new()) : Refuse<ReportResponse>("Зміна не відкрита"),
                 "reports/z" => _openedAt.HasValue ? CloseShift() : Refuse<ReportResponse>("Зміна не відкрита"),
-                "receipts/sale" => Receipt(request.Receipt, 1, $"{http.Scheme}://{http.Host}/check/"),
-                "receipts/return" => Receipt(request.Receipt, -1, $"{http.Scheme}://{http.Host}/check/"),
+                "receipts/sale" => Receipt(request.Receipt, 1, http),
+                "receipts/return" => Receipt(request.Receipt, -1, http),
                 "safe/in" => Cash(request.ServiceCash?.Sum ?? 0),
                 "safe/out" => Cash(-(request.ServiceCash?.Sum ?? 0)),
                 _ => Refuse<DefaultInfoResponse>("Невідома операція"),
@@ -77,7 +77,7 @@ public sealed class VchasnoRegister(string token)
     /// A sale (sign 1) or return (sign -1) on an open shift whose payments cover the rows' sum; its
     /// cash goes into or out of the safe.
     /// </summary>
-    private Response<ReceiptResponse> Receipt(Receipt? receipt, int sign, string checkAddress)
+    private Response<ReceiptResponse> Receipt(Receipt? receipt, int sign, HttpRequest http)
     {
         if (!_openedAt.HasValue)
             return Refuse<ReceiptResponse>("Зміна не відкрита");
@@ -91,7 +91,7 @@ public sealed class VchasnoRegister(string token)
             return Refuse<ReceiptResponse>("Недостатньо готівки в сейфі");
         _safe += cash;
         var docCode = $"{4000000000 + ++_documents}";
-        return Ok(new ReceiptResponse { DocCode = docCode, Qr = checkAddress + docCode });
+        return Ok(new ReceiptResponse { DocCode = docCode, Qr = $"{http.Scheme}://{http.Host}/check/{docCode}" });
     }
 
     private Response<DefaultInfoResponse> Cash(decimal sum)

@@ -1,6 +1,7 @@
 using System.Net.Http.Json;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.SignalR.Client;
+using Microsoft.Extensions.DependencyInjection;
 using Ralsafen.Payment.Core.Application.Context;
 using Ralsafen.Payment.Core.Application.Modules.PosTerminalHost;
 using Ralsafen.Payment.Core.Application.Services.Login;
@@ -48,7 +49,7 @@ public class HubTests : IAsyncLifetime
         await hub.InvokeAsync("Begin", 42);
         await hub.InvokeAsync("End", task with { Status = PaymentTaskStatus.Printed, ReceiptId = 9 });
         Assert.Equal(9, (await received.Task.WaitAsync(TimeSpan.FromSeconds(10))).ReceiptId);
-        Assert.Equal([42], _booking.Services.GetService(typeof(BookingServer)) is BookingServer booking ? booking.Begun : []);
+        Assert.Equal([42], _booking.Services.GetRequiredService<BookingServer>().Begun);
     }
 
     [Fact]
@@ -60,7 +61,7 @@ public class HubTests : IAsyncLifetime
 
         await hub.InvokeAsync("SyncHost", new PosTerminalHost { PosTerminals = [terminal] });
 
-        var booking = (BookingServer)_booking.Services.GetService(typeof(BookingServer))!;
+        var booking = _booking.Services.GetRequiredService<BookingServer>();
         var host = Assert.Single(booking.PosHosts).Value;
         Assert.Equal(terminal.Id, host.GetProperty("PosTerminals")[0].GetProperty("Id").GetGuid());
     }

@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.Builder;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
 using Ralsafen.Payment.Core.Application.Context;
 using Ralsafen.Payment.Core.Application.Driver;
 using Ralsafen.Payment.Core.Application.HttpClients;
@@ -104,7 +105,7 @@ public class VchasnoTests : IAsyncLifetime
         var receipt = await read.Receipts.SingleAsync();
         Assert.False(string.IsNullOrEmpty(receipt.FiscalNumber));
         Assert.Equal(receipt.FiscalNumber, receipt.VchasnoId);
-        var update = _booking.Services.GetService(typeof(BookingServer)) is BookingServer booking ? booking.VchasnoReceipts[receipt.Tag] : default;
+        var update = _booking.Services.GetRequiredService<BookingServer>().VchasnoReceipts[receipt.Tag];
         Assert.Equal(7, update.GetProperty("bookingId").GetInt32());
         Assert.Equal(receipt.FiscalNumber, update.GetProperty("docCode").GetString());
     }
