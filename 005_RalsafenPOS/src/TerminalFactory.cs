@@ -44,7 +44,7 @@ public class TerminalFactory(ILoggerFactory? loggerFactory = null) : ITerminalFa
         TerminalProtocols.TransactionSystem => Create<TransactionSystems.TransactionSystemPosTerminal>(id, options),
         TerminalProtocols.PrivatBankJson => Create<Privat24.PrivatPosTerminal>(id, options),
         TerminalProtocols.ServusSystem990 => Create<ServusSystem.ServusSystemTerminal>(id, options),
-        _ => throw new NotSupportedException($"{protocol}: this project holds no code for that terminal's protocol")
+        _ => throw new NotSupportedException($"{protocol} is not supported")
     };
 
     private ITerminal Create<T>(Guid id, TerminalOptions options) where T : ITerminalStaticFactory

@@ -28,6 +28,50 @@ public enum InfoBarSeverity
 }
 
 /// <summary>
+/// A bar with a title and a message, coloured by its severity; shown only while IsOpen is true.
+/// </summary>
+public class InfoBar : Border
+{
+    public static readonly DependencyProperty TitleProperty = Register(nameof(Title), typeof(string), null);
+    public static readonly DependencyProperty MessageProperty = Register(nameof(Message), typeof(string), null);
+    public static readonly DependencyProperty SeverityProperty = Register(nameof(Severity), typeof(InfoBarSeverity), InfoBarSeverity.Informational);
+    public static readonly DependencyProperty IsOpenProperty = Register(nameof(IsOpen), typeof(bool), false);
+
+    private readonly TextBlock _title = new() { FontWeight = FontWeights.SemiBold };
+    private readonly TextBlock _message = new() { TextWrapping = TextWrapping.Wrap };
+
+    public InfoBar()
+    {
+        Padding = new Thickness(8);
+        BorderThickness = new Thickness(1);
+        Child = new StackPanel { Children = { _title, _message } };
+        Update();
+    }
+
+    public string? Title { get => (string?)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
+    public string? Message { get => (string?)GetValue(MessageProperty); set => SetValue(MessageProperty, value); }
+    public InfoBarSeverity Severity { get => (InfoBarSeverity)GetValue(SeverityProperty); set => SetValue(SeverityProperty, value); }
+    public bool IsOpen { get => (bool)GetValue(IsOpenProperty); set => SetValue(IsOpenProperty, value); }
+
+    private static DependencyProperty Register(string name, Type type, object? defaultValue) =>
+        DependencyProperty.Register(name, type, typeof(InfoBar), new PropertyMetadata(defaultValue, (d, _) => ((InfoBar)d).Update()));
+
+    private void Update()
+    {
+        _title.Text = Title;
+        _message.Text = Message;
+        Visibility = IsOpen ? Visibility.Visible : Visibility.Collapsed;
+        (Background, BorderBrush) = Severity switch
+        {
+            InfoBarSeverity.Success => (Brushes.Honeydew, Brushes.SeaGreen),
+            InfoBarSeverity.Warning => (Brushes.LightYellow, Brushes.DarkGoldenrod),
+            InfoBarSeverity.Error => (Brushes.MistyRose, Brushes.Firebrick),
+            _ => (Brushes.AliceBlue, Brushes.SteelBlue),
+        };
+    }
+}
+
+/// <summary>
 /// A warning sign beside a field.
 /// </summary>
 public class SymbolIcon : TextBlock

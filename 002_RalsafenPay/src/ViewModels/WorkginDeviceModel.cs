@@ -255,6 +255,10 @@ public partial class WorkginDeviceModel : ObservableObject
 
         // Started is cleared only after Stop completes; if Stop throws, the flag stays true.
         await _paymentJobProcessors.Stop(CancellationToken.None);
+        // The processors belong to the cashier they were started for: they leave the accessor, so
+        // the next Start creates them for the cashier given then.
+        _paymentJobAccessor.Remove(new PaymentJobItem(_device, JobItemType.Stop, _paymentJobProcessors.CurrentCashier ?? string.Empty))?.Dispose();
+        _paymentJobProcessors = null;
         Started = false;
     }
 
@@ -304,8 +308,8 @@ public partial class WorkginDeviceModel : ObservableObject
         // starting.
         if (Started || string.IsNullOrEmpty(CurrentCashier))
             return;
-        // Reuses processors found at construction or on an earlier Start; a new set is created
-        // only for the first start, bound to the current cashier.
+        // Reuses processors found at construction or left by a Start that did not complete; Stop
+        // removes them, so a new set is created here, bound to the current cashier.
         _paymentJobProcessors ??= _paymentJobAccessor.GetOrCreate(_device, CurrentCashier);
         _paymentJobProcessors.UsePosTerminal = UsePosTerminal;
 

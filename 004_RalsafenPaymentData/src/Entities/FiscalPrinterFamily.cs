@@ -33,15 +33,15 @@ public record FiscalPrinterFamily(PrinterType Id, string Name, string Descriptio
     public bool RequireUri => Id is PrinterType.Dalsanor or PrinterType.DalsanorEmulator;
     public bool RequireLoginAndPass => Id is PrinterType.Dalsanor or PrinterType.DalsanorEmulator;
     /// <summary>
-    /// Service cash in/out, extended reports, void and duplicate checks are reported as unsupported
-    /// only for the two Dalsanor types.
+    /// Service cash in/out and void checks are reported as unsupported only for the two Dalsanor types;
+    /// extended reports and duplicate checks for Vchasno too.
     /// </summary>
     public bool ServiceInOutSupport => (Id is PrinterType.Dalsanor or PrinterType.DalsanorEmulator) is false;
     public bool OpenShiftSupport => Id is PrinterType.Dalsanor or PrinterType.DalsanorEmulator;
     public bool StopAfterZReport => Id is PrinterType.Dalsanor or PrinterType.DalsanorEmulator;
-    public bool ExtendedReportsSupport => (Id is PrinterType.Dalsanor or PrinterType.DalsanorEmulator) is false;
+    public bool ExtendedReportsSupport => (Id is PrinterType.Dalsanor or PrinterType.DalsanorEmulator or PrinterType.Vchasno) is false;
     public bool VoidCheckSupport => (Id is PrinterType.Dalsanor or PrinterType.DalsanorEmulator) is false;
-    public bool DuplicateCheckSupport => (Id is PrinterType.Dalsanor or PrinterType.DalsanorEmulator) is false;
+    public bool DuplicateCheckSupport => (Id is PrinterType.Dalsanor or PrinterType.DalsanorEmulator or PrinterType.Vchasno) is false;
 
     /// <summary>
     /// Vchasno joins the Dalsanor types here, so it has no POS integration even though it supports
