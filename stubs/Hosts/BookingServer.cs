@@ -1,7 +1,7 @@
 // Stand-in for the booking server (the code calls it Gambit), a server that can't be had here. It takes
 // the Vchasno receipts' fiscal data, pushes payment tasks to a device's hub and invokes card payments on
 // the POS host's hub, so that a person (POST api/tasks/{device}, POST api/pos/{terminal}) or a test can
-// drive the program. Bearer tokens are accepted as sent.
+// drive the program. Bearer tokens are accepted as sent. Its sign-in server is SignInServer.
 using System.Collections.Concurrent;
 using System.Text.Json;
 using Microsoft.AspNetCore.SignalR;
@@ -46,6 +46,7 @@ public sealed class BookingServer
         });
         app.MapHub<PaymentHub>("hubs/payment");
         app.MapHub<PosHostHub>("hubs/pos-host");
+        SignInServer.Map(app);
         return app;
     }
 }

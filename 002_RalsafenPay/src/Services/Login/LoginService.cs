@@ -23,6 +23,8 @@ public class LoginService(ApplicationContext context, IUserStore userStore, IBro
         Scope = "openid profile offline_access",
         RedirectUri = new Uri(context.Configuration.Host, "signin-callback").ToString(),
         Browser = browser,
+        // The id token comes straight from the token endpoint (code flow), and no validator package is served.
+        Policy = new Policy { RequireIdentityTokenSignature = false },
     });
 
     /// <summary>
