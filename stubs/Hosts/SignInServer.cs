@@ -5,6 +5,7 @@ using System.Collections.Concurrent;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
+using Microsoft.AspNetCore.WebUtilities;
 using Microsoft.IdentityModel.JsonWebTokens;
 using Microsoft.IdentityModel.Tokens;
 
@@ -14,7 +15,7 @@ public sealed class SignInServer
 {
     private record Grant(string ClientId, string Login, string? RedirectUri, string? CodeChallenge, string? Nonce);
 
-    private readonly RSA _rsa = RSA.Create(2048);
+    private readonly RsaSecurityKey _key = new(RSA.Create(2048)) { KeyId = "stand-in" };
     private readonly ConcurrentDictionary<string, Grant> _codes = new(), _refreshTokens = new(), _accessTokens = new();
     private readonly ConcurrentDictionary<string, int> _subjects = new();
     private int _lastSubject;
@@ -43,12 +44,12 @@ public sealed class SignInServer
         });
         app.MapGet(".well-known/jwks", () =>
         {
-            var key = server._rsa.ExportParameters(false);
+            var key = server._key.Rsa.ExportParameters(false);
             return Results.Json(new
             {
                 keys = new[]
                 {
-                    new { kty = "RSA", use = "sig", alg = SecurityAlgorithms.RsaSha256, kid = "stand-in", n = Base64UrlEncoder.Encode(key.Modulus), e = Base64UrlEncoder.Encode(key.Exponent) },
+                    new { kty = "RSA", use = "sig", alg = SecurityAlgorithms.RsaSha256, kid = server._key.KeyId, n = Base64UrlEncoder.Encode(key.Modulus), e = Base64UrlEncoder.Encode(key.Exponent) },
                 },
             });
         });
@@ -61,7 +62,7 @@ public sealed class SignInServer
             var query = request.Query;
             var code = NewToken();
             server._codes[code] = new Grant(query["client_id"]!, login, query["redirect_uri"], query["code_challenge"], query["nonce"]);
-            return Results.Redirect(WithQuery(query["redirect_uri"]!, ("code", code), ("state", query["state"])));
+            return Results.Redirect(QueryHelpers.AddQueryString(query["redirect_uri"]!, new Dictionary<string, string?> { ["code"] = code, ["state"] = query["state"] }));
         });
         app.MapPost("connect/token", async (HttpRequest request) =>
         {
@@ -89,7 +90,7 @@ public sealed class SignInServer
                 Claims = claims,
                 IssuedAt = DateTime.UtcNow,
                 Expires = DateTime.UtcNow.AddHours(1),
-                SigningCredentials = new SigningCredentials(new RsaSecurityKey(server._rsa) { KeyId = "stand-in" }, SecurityAlgorithms.RsaSha256),
+                SigningCredentials = new SigningCredentials(server._key, SecurityAlgorithms.RsaSha256),
             });
             return Results.Json(new Dictionary<string, object>
             {
@@ -119,9 +120,6 @@ public sealed class SignInServer
     private static string NewToken() => Base64UrlEncoder.Encode(RandomNumberGenerator.GetBytes(32));
 
     private static string Challenge(string verifier) => Base64UrlEncoder.Encode(SHA256.HashData(Encoding.ASCII.GetBytes(verifier)));
-
-    private static string WithQuery(string url, params (string Name, string? Value)[] values)
-        => url + (url.Contains('?') ? "&" : "?") + string.Join("&", values.Select(x => $"{x.Name}={Uri.EscapeDataString(x.Value ?? "")}"));
 
     /// <summary>
     /// The sign-in form; it posts back to the same address, so the request's parameters stay in the
