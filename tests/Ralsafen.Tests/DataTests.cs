@@ -35,6 +35,7 @@ public class DataTests : IDisposable
         var updated = Assert.Single(await store.GetAllAsync());
         Assert.Equal(("cashier", "Ivanenko Petro Ivanovych", "a2", "r2"), (updated.Login, updated.Name, updated.AccessToken, updated.RefreshToken));
         Assert.Equal(DateTimeOffset.UnixEpoch, updated.AccessTokenExpiration);
+        Assert.Equal("Ivanenko  Petro", new User { Name = "Ivanenko  Petro" }.GetShortName());
     }
 
     [Fact]
@@ -63,7 +64,8 @@ public class DataTests : IDisposable
         CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
         var payment = new ReceiptPayment(100, 50, 0) { Online = 5 };
 
-        Assert.Equal("100.00 грн+50.00 грн+5.00 грн=155.00", payment.ToString());
+        Assert.Equal("100.00 грн+картка 50.00 грн+онлайн 5.00 грн=155.00", payment.ToString());
+        Assert.Equal("безготівка 7.00 грн+рахунок 3.00 грн=10.00", new ReceiptPayment(0, 0, 7) { Account = 3 }.ToString());
         Assert.Equal("100.00 грн", new ReceiptPayment(100, 0, -3).ToString());
         Assert.Equal(152m, new ReceiptPayment(100, 50, -3) { Account = 5 }.Sum);
     }

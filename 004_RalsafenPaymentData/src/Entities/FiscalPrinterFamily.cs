@@ -74,8 +74,8 @@ public record FiscalPrinterFamily(PrinterType Id, string Name, string Descriptio
         yield return new(PrinterType.IKS, "IKС\\MG (COM)\\FR90.XM\\ФР7", "", DefaultPort: 23333);
         yield return new(PrinterType.MiniFP, "MIНI-ФП4\\MIНI-ФП6", "", DefaultPort: 0);
         yield return new(PrinterType.MiniT, "MINI-Т\\МІНІ-ФП\\ВІКІНГ", "", DefaultPort: 21700);
-        // This MG entry keeps COM but not TCP; its DefaultPort stays at 0.
-        yield return new(PrinterType.MG, "MG (TCP)\\FR90.XM", "", SupportTcp: false);
+        // The TCP variant of MG (its COM variant is listed under IKS); its DefaultPort stays at 0.
+        yield return new(PrinterType.MG, "MG (TCP)\\FR90.XM", "");
         yield return new(PrinterType.Leo, "LeoCAS", "", DefaultPort: 30000);
         yield return new(PrinterType.EMULATOR, "ЭМУЛЯТОР ФИСКАЛЬНОГО РЕГИСТРАТОРА", "ЭМУЛЯТОР ФИСКАЛЬНОГО РЕГИСТРАТОРА", DefaultPort: 0);
         // Vchasno is TCP only, on port 3939.

@@ -22,8 +22,7 @@ public class User
         // Falls back to Login when Name is null or empty.
         if(string.IsNullOrEmpty(Name))
             return Login;
-        var split = Name.Split(" ");
-        // Double spaces produce empty parts, and indexing [0] on an empty part throws.
+        var split = Name.Split(' ', StringSplitOptions.RemoveEmptyEntries);
         if(split.Length == 3)
             return $"{split[0]} {split[1][0]}. {split[2][0]}.";
         return Name;

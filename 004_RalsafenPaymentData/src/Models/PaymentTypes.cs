@@ -22,19 +22,19 @@ namespace Ralsafen.Payment.Data.Models
             }
             if (Card > 0)
             {
-                parts.Add(string.Format(Strings.cash_info, Card));
+                parts.Add(string.Format(Strings.card_info, Card));
             }
             if (Cashless > 0)
             {
-                parts.Add(string.Format(Strings.cash_info, Cashless));
+                parts.Add(string.Format(Strings.cashless_info, Cashless));
             }
             if (Online > 0)
             {
-                parts.Add(string.Format(Strings.cash_info, Online));
+                parts.Add(string.Format(Strings.online_info, Online));
             }
             if (Account > 0)
             {
-                parts.Add(string.Format(Strings.cash_info, Account));
+                parts.Add(string.Format(Strings.account_info, Account));
             }
             // With two or more non-zero parts, they are joined with '+' and the total is appended
             // with two decimals, e.g. Cash 100 and Card 50 give "<cash>+<card>=150.00". A single
