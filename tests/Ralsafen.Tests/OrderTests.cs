@@ -1,9 +1,13 @@
+using System.Reflection;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Logging;
 using Ralsafen.Payment.Core.Application;
+using Ralsafen.Payment.Core.Application.Driver;
 using Ralsafen.Payment.Core.Application.Modules.NotificationHub;
 using Ralsafen.Payment.Core.Application.Services.Order;
 using Ralsafen.Payment.Data.Entities;
 using Ralsafen.Payment.Data.Models;
+using Ralsafen.Stubs.Artsoft;
 using Ralsafen.Stubs.Hosts;
 
 namespace Ralsafen.Tests;
@@ -86,6 +90,55 @@ public class OrderTests : IAsyncLifetime
         var row = await db.PosTransactions.SingleAsync();
         Assert.Equal((PosTransactionState.Approved, payment.Rrn, row.Id), (row.State, row.Rrn, repeated.PosTransaction.Id));
 
+        stop.Cancel();
+        await standIn;
+    }
+
+    /// <summary>
+    /// The stand-in printer, except that it takes the total of one payment type and yet answers a
+    /// failure, and fails every void.
+    /// </summary>
+    public class PrinterFailingATotal : DispatchProxy
+    {
+        public IArtsoftProvider Printer = null!;
+        public int FailingType;
+
+        protected override object? Invoke(MethodInfo? method, object?[]? args) => method!.Name switch
+        {
+            nameof(IArtsoftProvider.printRecVoid) => false,
+            nameof(IArtsoftProvider.printRecTotal) when (int)args![1]! == FailingType => method.Invoke(Printer, args) is bool && false,
+            _ => method.Invoke(Printer, args),
+        };
+    }
+
+    private sealed class PrinterFactory(IArtsoftProvider printer) : IArtsoftProviderFactory
+    {
+        public IArtsoftProvider Create(Device device) => printer;
+    }
+
+    [Theory]
+    [InlineData(2)]
+    [InlineData(0)]
+    public async Task AFailedTotalAfterACardSaleFailsTheReceiptAndCancelsTheCardEvenWhenTheVoidFails(int failingType)
+    {
+        var port = Ports.Free();
+        using var stop = new CancellationTokenSource();
+        var standIn = new TransactionSystemTerminal("127.0.0.1", port).RunAsync(stop.Token);
+        var terminal = await _core.AddDeviceAsync("Terminal", PrinterType.PosTransactionSystem, port);
+        var device = await _core.AddDeviceAsync("Printer", PrinterType.Datecs, posTerminalId: terminal.Id);
+        var printer = DispatchProxy.Create<IArtsoftProvider, PrinterFailingATotal>();
+        ((PrinterFailingATotal)(object)printer).Printer = new ArtsoftFiscalPrinter(device);
+        ((PrinterFailingATotal)(object)printer).FailingType = failingType;
+        using var driver = new DefaultDriver(device, new PrinterFactory(printer), _core.Get<IPosTerminalCommands>(), _core.Get<ILoggerFactory>());
+        Assert.True(await driver.Start());
+        var payment = failingType == 2 ? new ReceiptPayment(0, 60, 40) : new ReceiptPayment(40, 60, 0);
+
+        var result = await Orders.ExecuteAsync(driver, CoreServices.Task(4, payment), new OrderOptions { UsePosTerminal = true });
+
+        Assert.Equal(PaymentTaskStatus.Error, result.Task.Status);
+        Assert.Equal(0, driver.LastReceiptNum);
+        await using var db = await _core.Factory.CreateDbContextAsync();
+        Assert.Empty(await db.PosTransactions.ToListAsync());
         stop.Cancel();
         await standIn;
     }

@@ -99,6 +99,11 @@ public class VchasnoTests : IAsyncLifetime
             Assert.Null((await db.Receipts.SingleAsync()).FiscalNumber);
 
         await SetHostAsync(_booking.Urls.First());
+        var other = await _core.AddDeviceAsync("Other register", PrinterType.Vchasno, _device.Port, token: "register-token");
+        using (var otherFactory = new VchasnoProviderFactory(other))
+            await otherFactory.CreateSyncService(_core.Factory, _core.Get<GambitHttpClient>()).SyncAsync();
+        await using (var db = await _core.Factory.CreateDbContextAsync())
+            Assert.Null((await db.Receipts.SingleAsync()).FiscalNumber);
         await factory.CreateSyncService(_core.Factory, _core.Get<GambitHttpClient>()).SyncAsync();
 
         await using var read = await _core.Factory.CreateDbContextAsync();

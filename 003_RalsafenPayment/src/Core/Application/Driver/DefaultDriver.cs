@@ -278,11 +278,11 @@ namespace Ralsafen.Payment.Core.Application.Driver
                                 task,
                                 TargetPosTerminalId
                             ), cancellationToken);
-                        // The logged error comes from the fiscal driver and not from the terminal
-                        // result, so it may not describe the terminal failure.
+                        // The fiscal driver's error is logged; the terminal's error is returned.
                         if (!posTerminalOperationResult.IsSuccess)
                         {
-                            var result = LogDriverError("_posTerminalCommands.SaleAsync");
+                            LogDriverError("_posTerminalCommands.SaleAsync");
+                            var result = new DriverResult(false, ErrorText: posTerminalOperationResult.ErrorMessage);
                             _driver.printRecVoid();
                             return new(task, result);
                         }
@@ -323,14 +323,11 @@ namespace Ralsafen.Payment.Core.Application.Driver
                     if (!_driver.printRecTotal(cashlesslAmount, 2))
                     {
                         var result = LogDriverError("printRecTotal:Cashless");
-                        // When the void succeeds the method returns the failure. When the void
-                        // also fails, execution continues to the next payment step with the
-                        // receipt still open.
+                        // The terminal payment is cancelled, so the failure is returned even when
+                        // the void fails too.
                         await CloseTransactionWhenError();
-                        if (_driver.printRecVoid())
-                        {
-                            return new(task, result);
-                        }
+                        _driver.printRecVoid();
+                        return new(task, result);
                     }
                 }
 
@@ -340,10 +337,8 @@ namespace Ralsafen.Payment.Core.Application.Driver
                     {
                         var result = LogDriverError("printRecTotal:Cash");
                         await CloseTransactionWhenError();
-                        if (_driver.printRecVoid())
-                        {
-                            return new(task, result);
-                        }
+                        _driver.printRecVoid();
+                        return new(task, result);
                     }
                 }
 

@@ -102,6 +102,8 @@ namespace Ralsafen.Payment.Core.Application.Driver
         public async Task<ShiftStatus> GetShiftStatus()
         {
             var s = await _vchasnoProvider.StatusAsync();
+            // Without a status the Work screen keeps the totals it shows.
+            if (s?.Info is null) return null!;
             return new ShiftStatus
             {
                 Cash = s.Info.Safe,

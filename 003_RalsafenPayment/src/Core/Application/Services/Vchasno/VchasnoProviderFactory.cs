@@ -13,9 +13,11 @@ namespace Ralsafen.Payment.Core.Application.Services.Vchasno;
 public sealed class VchasnoProviderFactory : IVchasnoProviderFactory, IDisposable
 {
     private readonly ServiceProvider _serviceProvider;
+    private readonly int _deviceId;
 
     public VchasnoProviderFactory(Device device)
     {
+        _deviceId = device.Id;
         // Each device gets its own container, so several registers can be driven with separate
         // endpoints and tokens.
         _serviceProvider = new ServiceCollection()
@@ -36,10 +38,11 @@ public sealed class VchasnoProviderFactory : IVchasnoProviderFactory, IDisposabl
     public IVchasnoProvider Create() => _serviceProvider.GetRequiredService<IVchasnoProvider>();
 
     /// <summary>
-    /// The sync service gets the same per-device client, so it targets the same register.
+    /// The sync service gets the same per-device client, so it targets the same register and only
+    /// that device's receipts.
     /// </summary>
     public IVchasnoSyncService CreateSyncService(IDbContextFactory<PaymentDatabaseContext> factory, GambitHttpClient gambitHttpClient) => 
-        new VchasnoSyncService(factory, gambitHttpClient, _serviceProvider.GetRequiredService<IVchasnoHttpClient>());
+        new VchasnoSyncService(factory, gambitHttpClient, _serviceProvider.GetRequiredService<IVchasnoHttpClient>(), _deviceId);
     public void Dispose()
     {
         _serviceProvider.Dispose();

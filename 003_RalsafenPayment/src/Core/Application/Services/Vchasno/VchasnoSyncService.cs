@@ -8,7 +8,7 @@ using Serilog;
 namespace Ralsafen.Payment.Core.Application.Services.Vchasno;
 
 /// <summary>
-/// Re-polls the fiscal register for stored receipts that have a Tag but no fiscal number yet, and
+/// Re-polls the fiscal register for its device's stored receipts that have a Tag but no fiscal number yet, and
 /// copies issued numbers back once the booking system accepts them.
 /// </summary>
 public class VchasnoSyncService : IVchasnoSyncService
@@ -16,15 +16,18 @@ public class VchasnoSyncService : IVchasnoSyncService
     private readonly IDbContextFactory<PaymentDatabaseContext> _factory;
     private readonly GambitHttpClient _gambitHttpClient;
     private readonly IVchasnoHttpClient _client;
+    private readonly int _deviceId;
 
     public VchasnoSyncService(
         IDbContextFactory<PaymentDatabaseContext> factory,
         GambitHttpClient gambitHttpClient,
-        IVchasnoHttpClient client)
+        IVchasnoHttpClient client,
+        int deviceId)
     {
         _factory = factory;
         _gambitHttpClient = gambitHttpClient;
         _client = client;
+        _deviceId = deviceId;
     }
 
     public async Task SyncAsync()
@@ -37,6 +40,7 @@ public class VchasnoSyncService : IVchasnoSyncService
             // SaveChangesAsync after the loop.
             var receipts = context.Receipts
                 .Where(x => !string.IsNullOrEmpty(x.Tag) &&
+                            x.DeviceId == _deviceId &&
                             x.Device.PrinterType == PrinterType.Vchasno &&
                             string.IsNullOrEmpty(x.FiscalNumber))
                 .AsAsyncEnumerable();
