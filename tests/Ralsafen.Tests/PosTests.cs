@@ -1,5 +1,7 @@
+using System.IO.Pipelines;
 using System.Text;
 using Ralsafen.POS;
+using Ralsafen.POS.Privat24.Tcp;
 using Ralsafen.POS.TransactionSystems;
 using Ralsafen.Stubs.Hosts;
 
@@ -35,6 +37,45 @@ public class PosTests
     }
 
     [Fact]
+    public async Task TransactionSystemListenerTakesTheTerminalAgainAfterAWaitForItTimedOut()
+    {
+        var port = Ports.Free();
+        using var terminal = _factory.Create(Guid.NewGuid(), TerminalProtocols.TransactionSystem, TerminalOptions.CreateTcp("127.0.0.1", port));
+        using (var first = new CancellationTokenSource())
+        {
+            var standIn = new TransactionSystemTerminal("127.0.0.1", port).RunAsync(first.Token);
+            await terminal.StartAsync();
+            first.Cancel();
+            await standIn;
+        }
+        await terminal.StartAsync(new CancellationTokenSource(300).Token);
+        Assert.False(terminal.IsConnected);
+
+        using var stop = new CancellationTokenSource();
+        var again = new TransactionSystemTerminal("127.0.0.1", port).RunAsync(stop.Token);
+        await terminal.StartAsync();
+        Assert.True(terminal.IsConnected);
+        Assert.True((await terminal.SaleAsync(new SaleCommand(5m, "980", null))).IsSuccess);
+        stop.Cancel();
+        await again;
+    }
+
+    [Fact]
+    public async Task Privat24PipeKeepsTheStartOfTheNextFrameReadWithTheEndOfTheLast()
+    {
+        var wire = new Pipe();
+        var pipe = new Privat24MessagePipe();
+        using var stop = new CancellationTokenSource(TimeSpan.FromSeconds(10));
+        _ = pipe.Start(wire.Reader.AsStream(), stop.Token);
+
+        await wire.Writer.WriteAsync("{\"method\":\"PingDevice\",\"step\":0}\0{\"method\":\"Purch"u8.ToArray());
+        Assert.Equal(Privat24Method.PingDevice, (await pipe.MessageChannel.ReadAsync(stop.Token)).Method);
+        await wire.Writer.WriteAsync("ase\",\"step\":0}\0"u8.ToArray());
+        Assert.Equal(Privat24Method.Purchase, (await pipe.MessageChannel.ReadAsync(stop.Token)).Method);
+        stop.Cancel();
+    }
+
+    [Fact]
     public async Task Privat24TerminalPurchasesAndMapsARefusalToItsMessage()
     {
         using var stop = new CancellationTokenSource();
@@ -51,6 +92,8 @@ public class PosTests
         var refused = await terminal.RefundAsunc(new RefundCommand(5m, "000000000000", null, "980", "M1"));
         Assert.False(refused.IsSuccess);
         Assert.Equal("Помилка", refused.ErrorMessage);
+        Assert.Equal(Privat24Terminal.TerminalId, await terminal.GetTerminalIdAsync());
+        Assert.False(await terminal.CheckDeviceAsync(new CancellationToken(true)));
 
         stop.Cancel();
         await running;

@@ -58,9 +58,11 @@ public partial class PrivatPosTerminal(Guid id, ITransportProvider provider, ILo
 
     public async ValueTask<bool> CheckDeviceAsync(CancellationToken cancellationToken = default)
     {
+        var acquired = false;
         try
         {
             await _semaphoreSlim.WaitAsync(cancellationToken).ConfigureAwait(false);
+            acquired = true;
             return await _transportProvider.CheckDeviceAsync();
         }
         catch (Exception)
@@ -69,9 +71,11 @@ public partial class PrivatPosTerminal(Guid id, ITransportProvider provider, ILo
         }
         finally
         {
-            // This also runs when WaitAsync throws on cancellation, so Release can be called
-            // without the semaphore having been taken.
-            _semaphoreSlim.Release();
+            // Released only when taken: WaitAsync throws on cancellation without taking it.
+            if (acquired)
+            {
+                _semaphoreSlim.Release();
+            }
         }
     }
 
@@ -255,7 +259,7 @@ public partial class PrivatPosTerminal(Guid id, ITransportProvider provider, ILo
 
         Privat24TransactionMessageResult? data = await ExecuteAsync(message, cancellationToken).ConfigureAwait(false);
 
-        return data?.Params?.Version;
+        return data?.Params?.TerminalId;
     }
 
     private async Task<Privat24TransactionMessageResult?> ExecuteAsync(Privat24TransactionMessage request, CancellationToken cancellationToken = default, bool allowRestart = true)

@@ -130,6 +130,7 @@ namespace Ralsafen.POS.ServusSystem
         private async Task<TerminalResponse> ExecuteAsync(Func<AxECRClass2017, uint> func, CancellationToken cancellationToken = default)
         {
             await _semaphoreSlim.WaitAsync(cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
+            ProcessingNewTrxEventHandler? handler = null;
             try
             {
                 if (_lib.PosOpen(_comPortId) != 0)
@@ -139,9 +140,8 @@ namespace Ralsafen.POS.ServusSystem
 
                 var tcs = new TaskCompletionSource<TerminalResponse>();
 
-                // A new handler is attached on each call and never removed, so earlier handlers
-                // stay subscribed and also fire.
-                _lib.ProcessingNewTrx += auth_code =>
+                // The handler is attached for this call only and removed again in finally.
+                _lib.ProcessingNewTrx += handler = auth_code =>
                 {
                     _logger.LogDebug("ProcessingNewTrx: authCode:{AuthCode}", auth_code);
                     // The result is read from the library's last-transaction properties, so it
@@ -157,14 +157,14 @@ namespace Ralsafen.POS.ServusSystem
                 {
                     return new TerminalResponse { IsSuccess = false, ErrorMessage = "была ошибка" };
                 }
-                // Completes only when ProcessingNewTrx fires; the cancellation token does not end
-                // this wait.
-                return await tcs.Task.ConfigureAwait(false);
+                // Completes when ProcessingNewTrx fires, or ends when the token is cancelled.
+                return await tcs.Task.WaitAsync(cancellationToken).ConfigureAwait(false);
             }
             finally
             {
-                _semaphoreSlim.Release();
+                _lib.ProcessingNewTrx -= handler;
                 _lib.PosClose();
+                _semaphoreSlim.Release();
             }
         }
 

@@ -109,7 +109,7 @@ namespace Ralsafen.POS.TransactionSystems
 
             // Only SeekOrigin.Begin is accepted; the offset is split into a prefix part (at most
             // 2) and a payload part.
-            var val = Math.Max(0, offset - _position);
+            var val = Math.Max(0, offset - 2);
             _position = Math.Min(offset, 2);
             return _innerStream.Seek(val, origin);
         }

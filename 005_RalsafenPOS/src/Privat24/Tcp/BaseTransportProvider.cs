@@ -75,10 +75,10 @@ public abstract class BaseTransportProvider : IDisposable
             await WaitDataAsync(cancellationToken).ConfigureAwait(false);
 
             
-            // Reads at least as many bytes as the transport reports waiting, into the space after
-            // what was collected before. The buffer is not grown; a reply longer than the rented
-            // memory can run out of room.
-            bytesRead = await Stream.ReadAtLeastAsync(bufferOwner.Memory.Slice(totalLenght), BytesToRead, throwOnEndOfStream: false, cancellationToken: cancellationToken).ConfigureAwait(false);
+            // Reads at least as many bytes as the transport reports waiting and the space after
+            // what was collected before holds. The buffer is not grown; a reply longer than the
+            // rented memory runs out of room and is returned as far as it was read.
+            bytesRead = await Stream.ReadAtLeastAsync(bufferOwner.Memory.Slice(totalLenght), Math.Min(BytesToRead, bufferOwner.Memory.Length - totalLenght), throwOnEndOfStream: false, cancellationToken: cancellationToken).ConfigureAwait(false);
 
             var data = bufferOwner.Memory.Slice(totalLenght, bytesRead);
 
@@ -103,7 +103,7 @@ public abstract class BaseTransportProvider : IDisposable
 
             totalLenght += bytesRead;
         }
-        while (start < 0);
+        while (start < 0 && totalLenght < bufferOwner.Memory.Length);
         
 
         return bufferOwner.Memory.Slice(0, totalLenght).ToArray();

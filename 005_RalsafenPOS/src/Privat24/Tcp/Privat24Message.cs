@@ -140,8 +140,8 @@ public class Privat24MessagePipe
     }
 
     /// <summary>
-    /// Copies stream bytes into the pipe in chunks of up to 16 KiB, committing only up to the last
-    /// zero byte so Reader sees whole frames.
+    /// Copies stream bytes into the pipe in chunks of up to 16 KiB, committing a chunk once it holds
+    /// a zero byte.
     /// </summary>
     private async Task Witer(PipeWriter writer, Stream stream, CancellationToken cancellationToken = default)
     {
@@ -169,10 +169,9 @@ public class Privat24MessagePipe
                         delimiterIndex = newMemory.Span.LastIndexOf(delimiter);
                         if (delimiterIndex >= 0)
                         {
-                            // Bytes after the last terminator in this read are left uncommitted,
-                            // e.g. a 40-byte read with zero at index 30 commits 31 bytes and drops
-                            // the other 9.
-                            totalLenght += delimiterIndex + 1;
+                            // The whole read is committed; bytes after the last terminator begin
+                            // the next frame, which Reader keeps until its terminator arrives.
+                            totalLenght += readLength;
                             break;
                         }
                         else if (newMemory.Span.IndexOf("deviceBusy"u8) != -1)

@@ -227,9 +227,10 @@ public abstract class PrivatJsonTransportProvider: BaseTransportProvider
         try
         {
             await WriteAsync(_interruptMessage).ConfigureAwait(false);
-            // Waits with no token and swallows every error, so this returns only when any service
-            // message arrives.
-            await TryReadMessageAsync(Privat24Method.ServiceMessage, CancellationToken.None)
+            // Waits at most 30 seconds for a service message and swallows every error, so a
+            // terminal that does not answer does not hold the listener semaphore for good.
+            using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(30));
+            await TryReadMessageAsync(Privat24Method.ServiceMessage, timeout.Token)
                 .ConfigureAwait(false);
         }
         catch (Exception)
@@ -256,6 +257,11 @@ public abstract class PrivatJsonTransportProvider: BaseTransportProvider
             .ConfigureAwait(false);
         try
         {
+            // A reply left over from an earlier, cancelled request is dropped so that it is not
+            // taken for this request's reply.
+            while (_privat24MessagePipe.MessageChannel.TryRead(out _))
+            {
+            }
             await WriteAsync(data, cancellationToken).ConfigureAwait(false);
 
             var responseMessage = await TryReadMessageAsync(data.Method, cancellationToken)

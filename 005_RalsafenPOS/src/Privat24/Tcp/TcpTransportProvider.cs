@@ -43,6 +43,7 @@ internal partial class TcpTransportProvider : PrivatJsonTransportProvider, ITran
         if (disposing)
         {
             _tcpClient?.Dispose();
+            _ping.Dispose();
             GC.SuppressFinalize(this);
         }
     }
@@ -60,11 +61,10 @@ internal partial class TcpTransportProvider : PrivatJsonTransportProvider, ITran
 
         if (reply.Status == IPStatus.Success)
         {
-            // The poll lets the socket notice a peer that has closed, so the IsConnected read
-            // after the short delay reflects it.
-            _tcpClient.Client.Poll(1000, SelectMode.SelectRead);
+            // A socket that polls readable with no bytes waiting has been closed by the peer.
+            var closed = _tcpClient.Client.Poll(1000, SelectMode.SelectRead) && _tcpClient.Available == 0;
             await Task.Delay(50);
-            return IsConnected;
+            return !closed && IsConnected;
         }
 
         return false;

@@ -47,10 +47,11 @@ namespace Ralsafen.POS.TransactionSystems.Tcp
                     .ConfigureAwait(continueOnCapturedContext: false);
 
                 prev.Dispose();
+                _innerStream = null;
             }
 
             // Blocks until a terminal connects or the token is cancelled; until then Stream stays
-            // on the previous client or null.
+            // null.
             var client = await _tcpListener.AcceptTcpClientAsync(cancellationToken)
                 .ConfigureAwait(continueOnCapturedContext: false);
 
