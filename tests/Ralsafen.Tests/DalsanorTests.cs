@@ -1,3 +1,4 @@
+using System.Text.Json;
 using Microsoft.AspNetCore.Builder;
 using Ralsafen.Dalsanor;
 using Ralsafen.Dalsanor.Models.Requests;
@@ -41,7 +42,10 @@ public class DalsanorTests : IAsyncLifetime
         Assert.Equal(0, (await _client.OpenShiftAsync(token)).Data!.Code);
         Assert.True((await _client.ShiftStatusAsync(token)).Data!.ShiftStatus);
 
-        var sale = await _client.SaleAsync(Receipt(100, 50), token, "op-1");
+        var receipt = Receipt(100, 50);
+        receipt.VatAmounts = [new DalsanorVATAmount(22.88m, 18)];
+        Assert.Equal(receipt.VatAmounts, JsonSerializer.Deserialize<DalsanorReceipt>(JsonSerializer.Serialize(receipt))!.VatAmounts);
+        var sale = await _client.SaleAsync(receipt, token, "op-1");
         Assert.Equal(0, sale.Data!.Code);
         Assert.Equal(1, sale.Data.DocumentNumber);
         Assert.Equal(sale.Data.LongId[..12], sale.Data.ShortId);

@@ -210,10 +210,10 @@ namespace Ralsafen.Dalsanor.Models.Requests
         public double VatPercent { get; }
 
         [JsonConstructor]
-        public DalsanorVATAmount(decimal vatSum, double vatPersent = 18)
+        public DalsanorVATAmount(decimal vatSum, double vatPercent = 18)
         {
             VatSum = vatSum;
-            VatPercent = vatPersent;
+            VatPercent = vatPercent;
         }
     }
 }
