@@ -41,9 +41,9 @@ public class FromItemContent : ContentControl
 
     private void FromItemContent_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
     {
-        // The old context's error is dropped and its subscription removed, so a replaced context
-        // no longer updates this field.
-        SetError(null);
+        // The old context's subscription is removed, so a replaced context no longer updates this
+        // field, and the new context's errors are shown.
+        RefreshErrors();
         if (_oldDataContext != null) _oldDataContext.ErrorsChanged -= DataContext_ErrorsChanged;
 
         if (e.NewValue is INotifyDataErrorInfo notify)

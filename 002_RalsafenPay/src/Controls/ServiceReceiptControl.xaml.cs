@@ -53,7 +53,7 @@ public partial class ServiceReceiptControl : UserControl
         if (control._value != (double)e.NewValue)
         {
             control._value = (double)e.NewValue;
-            control.Value.Text = e.NewValue.ToString();
+            control.Value.Text = ((double)e.NewValue).ToString(CultureInfo.InvariantCulture);
         }
     }
 
@@ -122,9 +122,9 @@ public partial class ServiceReceiptControl : UserControl
         }
 
 
-        // Parsing uses the invariant culture, so '.' is the decimal point whatever the system
-        // locale.
-        invalid = !double.TryParse(fullText, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint,
+        // Parsing uses the invariant culture, so '.' (or the ',' the pattern allows) is the decimal
+        // point whatever the system locale.
+        invalid = !double.TryParse(fullText.Replace(',', '.'), NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint,
             CultureInfo.InvariantCulture, out var dv);
 
         if (invalid == false)
@@ -139,9 +139,9 @@ public partial class ServiceReceiptControl : UserControl
     {
         if (sender is not TextBox txt) return;
 
-        // The keystroke is judged on the text it would produce at the caret. A valid result
-        // already updates ValueSum here.
-        var fullText = txt.Text.Insert(txt.SelectionStart, e.Text);
+        // The keystroke is judged on the text it would produce in place of the selection. A valid
+        // result already updates ValueSum here.
+        var fullText = txt.Text.Remove(txt.SelectionStart, txt.SelectionLength).Insert(txt.SelectionStart, e.Text);
 
         // A lone minus fails the pattern but is let through as the start of a negative sum.
         if (fullText == "-")

@@ -313,8 +313,8 @@ public partial class WorkginDeviceModel : ObservableObject
         _paymentJobProcessors ??= _paymentJobAccessor.GetOrCreate(_device, CurrentCashier);
         _paymentJobProcessors.UsePosTerminal = UsePosTerminal;
 
-        // Any exception from starting is swallowed, which leaves Started false and the view
-        // showing the device as stopped.
+        // An exception from starting is shown to the cashier; processors started for a device that
+        // did not start are stopped again, so none runs while the view shows the device stopped.
         try
         {
             var result = await _paymentJobProcessors.StartAsync(CancellationToken.None);
@@ -335,8 +335,11 @@ public partial class WorkginDeviceModel : ObservableObject
                 await UpdateData(driver);
             }
         }
-        catch (Exception)
+        catch (Exception e)
         {
+            if (!Started)
+                await _paymentJobProcessors.Stop(CancellationToken.None);
+            MessageBox.Show(e.GetBaseException().Message, Properties.Strings.Error, MessageBoxButton.OK, MessageBoxImage.Error);
         }
     }
 }

@@ -26,7 +26,7 @@ public partial class SettingsView : Page
         {
             return;
         }
-        await vm.SaveCommand.ExecuteAsync(null).ConfigureAwait(false);
+        await vm.SaveCommand.ExecuteAsync(null);
         // HasErrors is read after the save, so it reflects that save's validation.
         if (vm.HasErrors)
         {

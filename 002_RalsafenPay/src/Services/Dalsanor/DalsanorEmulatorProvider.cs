@@ -17,7 +17,7 @@ namespace Ralsafen.Pay.Services.Dalsanor
         public string SerialNumber { get; } = "dalsanor-emulator";
 
         /// <summary>
-        /// Set by Start and cleared by PrintZReport; Print and PrintZReport refuse while it is
+        /// Set by Start and OpenShift and cleared by PrintZReport; Print and PrintZReport refuse while it is
         /// false.
         /// </summary>
         private bool _isOpenned;
@@ -45,13 +45,15 @@ namespace Ralsafen.Pay.Services.Dalsanor
         }
 
         /// <summary>
-        /// This never sets the flag, so after a Z report the shift stays closed until Start runs
-        /// again.
+        /// Opens the shift as Start does, so a shift closed by a Z report can be opened again.
         /// </summary>
         public Task<DriverResult> OpenShift()
-            => _isOpenned
-            ? Task.FromResult(DriverResult.Failed(400, "Already openned", 400))
-            : Task.FromResult(DriverResult.Successed());
+        {
+            if (_isOpenned)
+                return Task.FromResult(DriverResult.Failed(400, "Already openned", 400));
+            _isOpenned = true;
+            return Task.FromResult(DriverResult.Successed());
+        }
 
         public async Task<DriverPaymentResult> Print(PaymentTask task, PrintinOptions options, CancellationToken cancellationToken = default)
         {

@@ -42,7 +42,7 @@ public partial class PaymentHostedService : BackgroundService
     {
         //wait for next tick
         while (!cancellationToken.IsCancellationRequested &&
-            await _periodicTimer.WaitForNextTickAsync().ConfigureAwait(false))
+            await _periodicTimer.WaitForNextTickAsync(cancellationToken).ConfigureAwait(false))
         {
             // The catch is inside the loop, so a failed pass is logged and the next tick still
             // runs.
@@ -50,7 +50,7 @@ public partial class PaymentHostedService : BackgroundService
             {
                 // A new context each pass, disposed at the end of it, so tracked entities do not
                 // pile up between ticks.
-                await using var context = await _factory.CreateDbContextAsync();
+                await using var context = await _factory.CreateDbContextAsync(cancellationToken);
                 // Only POS receipts with an error or printed-but-unreported flag. Abandoned
                 // excludes a receipt even when those flags are also set.
                 var receipts = await context.Receipts
@@ -60,7 +60,7 @@ public partial class PaymentHostedService : BackgroundService
                            (x.Status.HasFlag(Payment.Data.Entities.ReceiptSyncStatus.HasError) ||
                             x.Status.HasFlag(Payment.Data.Entities.ReceiptSyncStatus.PrintedNotNotified)) &&
                            !x.Status.HasFlag(Payment.Data.Entities.ReceiptSyncStatus.Abandoned))
-                    .ToListAsync();
+                    .ToListAsync(cancellationToken);
                 foreach (var receipt in receipts)
                 {
                     if (receipt.Device is not null)
@@ -76,7 +76,7 @@ public partial class PaymentHostedService : BackgroundService
                             {
                                 // Resends are awaited one by one, so a pass ends only after every
                                 // eligible receipt has been handed over.
-                                await jobProcessors.Resend(data, receipt.Id, receipt.Status);
+                                await jobProcessors.Resend(data, receipt.Id, receipt.Status, cancellationToken);
                             }
                         }
                     }

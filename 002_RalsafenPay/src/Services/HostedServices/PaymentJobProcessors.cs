@@ -83,12 +83,11 @@ public sealed class PaymentJobProcessors : IDisposable, IAsyncDisposable {
         }
 
         _hubConnection = _paymentHubFactory.Create(_device!);
-        await _hubConnection.StartAsync(cancellationToken);
-
-        // Handlers are registered only after StartAsync completes, so a "Start" or "Received"
-        // message pushed by the server before this point has no handler on this connection.
+        // Handlers are registered before StartAsync, so a "Start" or "Received" message pushed by
+        // the server as soon as the connection opens has a handler.
         _hubConnection.On<PaymentTask>("Start", Process);
         _hubConnection.On<PaymentTask>("Received", Received);
+        await _hubConnection.StartAsync(cancellationToken);
 
         Interlocked.Exchange(ref _status, (int)PaymentJobStatus.Running);
         _notificationHubProvider.Fire(_device!.Id, new NotificationEvent(EventTrigger.RemoteCommendStart, EventSererity.Information));
@@ -126,8 +125,7 @@ public sealed class PaymentJobProcessors : IDisposable, IAsyncDisposable {
 
             // The retry wraps both the "End" call and the status write, so a failure in the status
             // write repeats the "End" call as well; the server may receive "End" more than once
-            // for one task. The caller's token is not passed here, so only the ten second timeout
-            // limits each attempt.
+            // for one task. The caller's token ends the retries.
             await resiliencePipeline!.ExecuteAsync(async (cts) =>
             {
                 await hubConnection.InvokeAsync("End", paymentTask, cts);
@@ -138,7 +136,7 @@ public sealed class PaymentJobProcessors : IDisposable, IAsyncDisposable {
                 {
                     await _receiptsService.SetStatusAsync(id, ReceiptSyncStatus.PrintReceipt);
                 }
-            }, CancellationToken.None);
+            }, cancellationToken);
         }
     }
     /// <summary>
@@ -313,7 +311,7 @@ public sealed class PaymentJobProcessors : IDisposable, IAsyncDisposable {
                 progressBar.Report((100, driverResult.ToString()!, Strings.ErrorPrinting, true));
                 // On a failed print the notice stays open for thirty seconds so the cashier can
                 // read it; closing it with cancel ends the wait early, and the resulting
-                // cancellation is caught by the general handler.
+                // cancellation is caught below without reporting the task again.
                 await Task.Delay(TimeSpan.FromSeconds(30), progressBar.Cancel);
             }
             else
@@ -335,6 +333,10 @@ public sealed class PaymentJobProcessors : IDisposable, IAsyncDisposable {
             {
                 progressBar.Report((100, Strings.ErrorPrinting, Strings.Canceled, false));
             }
+        }
+        catch (OperationCanceledException)
+        {
+            // The cashier closed the notice during the wait; the result was already reported.
         }
         catch (Exception e)
         {

@@ -71,6 +71,9 @@ namespace Ralsafen.Pay.Services.HostedServices.PosHost
     [LoggerMessage(EventId = 7, Level = LogLevel.Warning, SkipEnabledCheck = true, Message = "Hub has been stopped")]
     private partial void LogStopWebSocket();
 
+    [LoggerMessage(EventId = 8, Level = LogLevel.Error, SkipEnabledCheck = true, Message = "Reversal of the charge on device {DeviceId} for booking {BookingId} failed: {Error}")]
+    private partial void LogReversalFailed(Guid deviceId, int bookingId, string? error);
+
     private async Task<PosTransactionResult?> Invoke(Guid deviceId, PaymentTask task)
     {
       // The broker is keyed by booking id; a second request for the same booking while one is
@@ -117,6 +120,8 @@ namespace Ralsafen.Pay.Services.HostedServices.PosHost
             // branch cannot also abort the reversal; null is returned because the server is not
             // reachable to receive a result.
             result = await _posTerminalCommands.ExecuteAsync(new PosTransactionCommand(device, amount, task, device.Id), CancellationToken.None);
+            if (!result.IsSuccess)
+              LogReversalFailed(deviceId, task.Receipt.BookingId, result.ErrorMessage);
             return null;
           }
         }
@@ -195,12 +200,13 @@ namespace Ralsafen.Pay.Services.HostedServices.PosHost
           _notificationManager.Value.Show("Успішне під'єднання до POS терміналу", Notification.Wpf.NotificationType.Success);
         }
         // The host is stored as current only after the server accepted it; any failure leaves the
-        // previous host in place and is swallowed.
+        // previous host in place and is logged.
         await _hub.InvokeAsync("SyncHost", host);
         Interlocked.Exchange(ref _currentHost, host);
       }
-      catch (Exception)
+      catch (Exception ex)
       {
+        LogError(ex);
       }
     }
     private async Task CheckTerminals(CancellationToken cancellationToken)
@@ -219,8 +225,17 @@ namespace Ralsafen.Pay.Services.HostedServices.PosHost
           bool shouldSync = providers.Count == 0;
           foreach (var item in providers)
           {
-
-            if (!await item.Value.CheckDeviceAsync(cts.Token))
+            bool passed;
+            try
+            {
+              passed = await item.Value.CheckDeviceAsync(cts.Token);
+            }
+            catch (Exception) when (!cancellationToken.IsCancellationRequested)
+            {
+              // A check that throws counts as failed, so monitoring goes on.
+              passed = false;
+            }
+            if (!passed)
             {
               shouldSync = true;
               // A provider that fails its check is removed so it is not checked again until a sync
@@ -252,9 +267,15 @@ namespace Ralsafen.Pay.Services.HostedServices.PosHost
       {
         _applicationContext.UserChanged += OnUserChanged;
         // This is a synchronous wait, so host startup does not continue before sign-in or
-        // cancellation.
-        _manualResetEventSlim.Wait(cancellationToken);
-        _applicationContext.UserChanged -= OnUserChanged;
+        // cancellation; the handler is removed either way.
+        try
+        {
+          _manualResetEventSlim.Wait(cancellationToken);
+        }
+        finally
+        {
+          _applicationContext.UserChanged -= OnUserChanged;
+        }
       }
       _applicationContext.ConfigurationChanged += _applicationContext_ConfigurationChanged;
       _applicationContext.DeviceSaved += _applicationContext_DeviceSaved;
