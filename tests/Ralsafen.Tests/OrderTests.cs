@@ -103,12 +103,13 @@ public class OrderTests : IAsyncLifetime
         public IArtsoftProvider Printer = null!;
         public int FailingType;
 
-        protected override object? Invoke(MethodInfo? method, object?[]? args) => method!.Name switch
+        protected override object? Invoke(MethodInfo? method, object?[]? args)
         {
-            nameof(IArtsoftProvider.printRecVoid) => false,
-            nameof(IArtsoftProvider.printRecTotal) when (int)args![1]! == FailingType => method.Invoke(Printer, args) is bool && false,
-            _ => method.Invoke(Printer, args),
-        };
+            if (method!.Name == nameof(IArtsoftProvider.printRecVoid))
+                return false;
+            var result = method.Invoke(Printer, args);
+            return method.Name == nameof(IArtsoftProvider.printRecTotal) && (int)args![1]! == FailingType ? false : result;
+        }
     }
 
     private sealed class PrinterFactory(IArtsoftProvider printer) : IArtsoftProviderFactory

@@ -17,8 +17,8 @@ namespace Ralsafen.Pay.Services.Dalsanor
         public string SerialNumber { get; } = "dalsanor-emulator";
 
         /// <summary>
-        /// Set by Start and OpenShift and cleared by PrintZReport; Print and PrintZReport refuse while it is
-        /// false.
+        /// Set by Start and OpenShift and cleared by PrintZReport; Print and PrintZReport refuse while
+        /// it is false.
         /// </summary>
         private bool _isOpenned;
 

@@ -8,8 +8,8 @@ using Serilog;
 namespace Ralsafen.Payment.Core.Application.Services.Vchasno;
 
 /// <summary>
-/// Re-polls the fiscal register for its device's stored receipts that have a Tag but no fiscal number yet, and
-/// copies issued numbers back once the booking system accepts them.
+/// Re-polls the fiscal register for its device's stored receipts that have a Tag but no fiscal
+/// number yet, and copies issued numbers back once the booking system accepts them.
 /// </summary>
 public class VchasnoSyncService : IVchasnoSyncService
 {
