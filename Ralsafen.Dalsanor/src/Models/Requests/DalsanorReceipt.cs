@@ -151,10 +151,10 @@ namespace Ralsafen.Dalsanor.Models.Requests
         /// Anything but Sale maps to "money_back", so a new DocumentType member becomes a refund
         /// unless it is added here.
         /// </summary>
-        public DalsanorReceiptParameters(DocumentType dockType)
+        public DalsanorReceiptParameters(DocumentType docType)
         {
             this.DocType =
-                dockType switch
+                docType switch
                 {
                     DocumentType.Sale => "sale",
                     _ => "money_back",
