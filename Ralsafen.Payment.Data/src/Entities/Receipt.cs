@@ -6,7 +6,7 @@ namespace Ralsafen.Payment.Data.Entities;
 
 public class Receipt
 {
-	#region Propertyies
+	#region Properties
 		// Key :
 		public int Id { get; set; }
 
