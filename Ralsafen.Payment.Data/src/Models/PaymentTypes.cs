@@ -280,7 +280,7 @@ namespace Ralsafen.Payment.Data.Models
 
             // Fiscalled is tested first, so a status carrying both flags maps to Success. A status
             // with neither flag throws InvalidOperationException.
-            var result = new PaymentTask(taskReceipt, cashier, receipt switch
+            return new PaymentTask(taskReceipt, cashier, receipt switch
             {
                 _ when (receipt.Status & ReceiptSyncStatus.Fiscalled) == ReceiptSyncStatus.Fiscalled => PaymentTaskStatus.Success,
                 _ when (receipt.Status & ReceiptSyncStatus.NotFiscalled) == ReceiptSyncStatus.NotFiscalled => PaymentTaskStatus.Error,
@@ -298,7 +298,6 @@ namespace Ralsafen.Payment.Data.Models
                 DeviceSerialNumber = receipt.DeviceSerialNumber,
                 ResultPaymentInformation = receipt.PosTransaction == null ? null : new GambitPaymentInformation(receipt.PosTransaction)
             };
-            return result;
         }
     }
 }
