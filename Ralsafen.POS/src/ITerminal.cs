@@ -15,7 +15,7 @@ public interface ITerminal : IDisposable, IAsyncDisposable
     public TerminalState State { get; }
     public ValueTask StartAsync(CancellationToken cancellationToken = default);
     public Task<TerminalResponse> SaleAsync(SaleCommand command, CancellationToken cancellationToken = default);
-    public Task<TerminalResponse> RefundAsunc(RefundCommand command, CancellationToken cancellationToken = default);
+    public Task<TerminalResponse> RefundAsync(RefundCommand command, CancellationToken cancellationToken = default);
     public Task<TerminalResponse> CancelAsync(CancelOperationWithinDay command, CancellationToken cancellationToken = default);
     /// <summary>
     /// Takes a session number instead of a command. Use it when CanForceCancel is true.

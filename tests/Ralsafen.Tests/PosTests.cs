@@ -25,8 +25,8 @@ public class PosTests
         Assert.False(string.IsNullOrEmpty(sale.Rrn));
         Assert.Equal(980, sale.CurrencyNumber);
 
-        Assert.True((await terminal.RefundAsunc(new RefundCommand(2m, sale.Rrn, null, "980", null))).IsSuccess);
-        Assert.False((await terminal.RefundAsunc(new RefundCommand(2m, "999999999999", null, "980", null))).IsSuccess);
+        Assert.True((await terminal.RefundAsync(new RefundCommand(2m, sale.Rrn, null, "980", null))).IsSuccess);
+        Assert.False((await terminal.RefundAsync(new RefundCommand(2m, "999999999999", null, "980", null))).IsSuccess);
         var cancel = await terminal.CancelAsync(new CancelOperationWithinDay(12.34m, sale.CheckNumber, "980", null));
         Assert.True(cancel.IsSuccess);
         Assert.Equal(sale.Rrn, cancel.Rrn);
@@ -89,7 +89,7 @@ public class PosTests
         Assert.Equal(Privat24Terminal.TerminalId, purchase.TerminalId);
         Assert.NotNull(purchase.At);
 
-        var refused = await terminal.RefundAsunc(new RefundCommand(5m, "000000000000", null, "980", "M1"));
+        var refused = await terminal.RefundAsync(new RefundCommand(5m, "000000000000", null, "980", "M1"));
         Assert.False(refused.IsSuccess);
         Assert.Equal("Помилка", refused.ErrorMessage);
         Assert.Equal(Privat24Terminal.TerminalId, await terminal.GetTerminalIdAsync());

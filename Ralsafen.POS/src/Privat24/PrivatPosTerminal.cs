@@ -145,7 +145,7 @@ public partial class PrivatPosTerminal(Guid id, ITransportProvider provider, ILo
         throw new NotSupportedException();
     }
 
-    public async Task<TerminalResponse> RefundAsunc(RefundCommand command, CancellationToken cancellationToken = default)
+    public async Task<TerminalResponse> RefundAsync(RefundCommand command, CancellationToken cancellationToken = default)
     {
         Privat24TransactionMessage baseMessage;
 

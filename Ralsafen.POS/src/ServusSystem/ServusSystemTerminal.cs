@@ -107,7 +107,7 @@ namespace Ralsafen.POS.ServusSystem
             }
         }
 
-        public async Task<TerminalResponse> RefundAsunc(RefundCommand command, CancellationToken cancellationToken = default)
+        public async Task<TerminalResponse> RefundAsync(RefundCommand command, CancellationToken cancellationToken = default)
         {
             return await ExecuteAsync(lib =>
             {

@@ -119,7 +119,7 @@ namespace Ralsafen.POS.TransactionSystems
             return await GetTerminalIdAsync(cancellationToken).ConfigureAwait(false) != null;
         }
 
-        public async Task<TerminalResponse?> RefundAsunc(RefundCommand command,
+        public async Task<TerminalResponse?> RefundAsync(RefundCommand command,
             CancellationToken cancellationToken = default)
         {
             return await ExecuteAsync(async (message, ctn) =>

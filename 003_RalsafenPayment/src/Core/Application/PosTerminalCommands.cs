@@ -107,7 +107,7 @@ public partial class PosTerminalCommands : IPosTerminalCommands
             terminalResponse = command.Task.Receipt.Kind switch
             {
                 PaymentOperationKind.Sale => await pos.SaleAsync(new SaleCommand(amount, "980", command.Task.Receipt.MerchantId), cancellationToken),
-                PaymentOperationKind.Refund => await pos.RefundAsunc(new RefundCommand(amount, paymentTransaction.OriginalRrn, paymentTransaction.OriginalCheckNumber, "980", command.Task.Receipt.MerchantId), cancellationToken),
+                PaymentOperationKind.Refund => await pos.RefundAsync(new RefundCommand(amount, paymentTransaction.OriginalRrn, paymentTransaction.OriginalCheckNumber, "980", command.Task.Receipt.MerchantId), cancellationToken),
                 PaymentOperationKind.Void => await pos.CancelAsync(new CancelOperationWithinDay(amount, paymentTransaction.OriginalCheckNumber, "980", command.Task.Receipt.MerchantId), cancellationToken),
                 PaymentOperationKind.ForceCancel => await pos.ForceCancelAsync(command.Task.Receipt.OriginalPaymentInformation!.SessionNumber, cancellationToken),
                 _ => throw new InvalidOperationException()
