@@ -69,11 +69,11 @@ public class Privat24MessagePipe
     {
         var pipe = new Pipe();
 
-        // Three loops share one stream: Witer copies stream bytes into the pipe, Reader cuts them
+        // Three loops share one stream: Writer copies stream bytes into the pipe, Reader cuts them
         // into frames, MessageSenderWriter writes outgoing messages.
         return Task.WhenAll(
             Reader(pipe.Reader, cancellationToken),
-            Witer(pipe.Writer, stream, cancellationToken),
+            Writer(pipe.Writer, stream, cancellationToken),
             MessageSenderWriter(stream, cancellationToken)
         );
     }
@@ -143,7 +143,7 @@ public class Privat24MessagePipe
     /// Copies stream bytes into the pipe in chunks of up to 16 KiB, committing a chunk once it holds
     /// a zero byte.
     /// </summary>
-    private async Task Witer(PipeWriter writer, Stream stream, CancellationToken cancellationToken = default)
+    private async Task Writer(PipeWriter writer, Stream stream, CancellationToken cancellationToken = default)
     {
         try
         {
