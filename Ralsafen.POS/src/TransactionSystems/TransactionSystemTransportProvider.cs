@@ -67,7 +67,7 @@ namespace Ralsafen.POS.TransactionSystems
         }
 
         /// <summary>
-        /// Both WaiteAck and WaiteResult are set by every caller in the terminal class. With a
+        /// Both WaitAck and WaitResult are set by every caller in the terminal class. With a
         /// result, the message is followed by an EOT frame that must be read so it is not left on
         /// the line.
         /// </summary>
@@ -76,12 +76,12 @@ namespace Ralsafen.POS.TransactionSystems
         {
             if (Stream == null) return null;
             await memory.CopyToAsync(Stream, cancellationToken).ConfigureAwait(false);
-            if (options.WaiteAck)
+            if (options.WaitAck)
             {
                 await WaitAckAsync(cancellationToken).ConfigureAwait(false);
             }
 
-            if (!options.WaiteResult)
+            if (!options.WaitResult)
             {
                 return null;
             }

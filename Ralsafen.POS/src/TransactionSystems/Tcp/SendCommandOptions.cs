@@ -4,5 +4,5 @@ namespace Ralsafen.POS.TransactionSystems.Tcp
     /// Both flags default to true, so a command waits for the acknowledgement and the result unless
     /// told otherwise.
     /// </summary>
-    public record struct SendCommandOptions(bool WaiteAck = true, bool WaiteResult = true);
+    public record struct SendCommandOptions(bool WaitAck = true, bool WaitResult = true);
 }
