@@ -131,7 +131,7 @@ public class MessageReader
     internal ref struct PropertyReader(ReadOnlySpan<byte> span)
     {
         private const byte _delimeter = (byte)'=';
-        private const byte _propDelimenter = (byte)28;
+        private const byte _propDelimenter = (byte)ProtocolSymbols.FieldSeparator;
         private ReadOnlySpan<byte> span = span;
 
         public bool Read(out DataProperty result)

@@ -24,7 +24,7 @@ namespace Ralsafen.POS.TransactionSystems
                 var buffer = bufferPool.Memory.Slice(0, BytesToRead);
                 await Stream.ReadExactlyAsync(buffer, cancellationToken).ConfigureAwait(false);
                 var span = buffer.Span;
-                if (span.Length == 3 && span[0] == 0x00 && span[1] == 0x01 && span[2] == 0x04)
+                if (span.Length == 3 && span[0] == 0x00 && span[1] == 0x01 && span[2] == (byte)TerminalDataTypes.EOT)
                 {
                     await EndTransaction(cancellationToken).ConfigureAwait(false);
                 }
@@ -42,7 +42,7 @@ namespace Ralsafen.POS.TransactionSystems
         public async ValueTask<bool> EndTransaction(CancellationToken cancellationToken = default)
         {
             if (Stream == null) return false;
-            await Stream.WriteAsync(new byte[] { 0x00, 0x01, 0x04 }, cancellationToken).ConfigureAwait(false);
+            await Stream.WriteAsync(new byte[] { 0x00, 0x01, (byte)TerminalDataTypes.EOT }, cancellationToken).ConfigureAwait(false);
             return true;
         }
 
@@ -101,7 +101,7 @@ namespace Ralsafen.POS.TransactionSystems
             cts.CancelAfter(TimeSpan.FromSeconds(150));
             await WaitDataAsync(cts.Token).ConfigureAwait(false);
             await Stream.ReadExactlyAsync(lenghtBuffer, cts.Token).ConfigureAwait(false);
-            if (lenghtBuffer[2] != 0x02)
+            if (lenghtBuffer[2] != (byte)TerminalDataTypes.STX)
             {
                 throw new InvalidTerminalOperationException();
             }
@@ -136,7 +136,7 @@ namespace Ralsafen.POS.TransactionSystems
             await WaitDataAsync(cts.Token).ConfigureAwait(false);
             await Stream.ReadExactlyAsync(result, cts.Token).ConfigureAwait(false);
             // Only the third byte is checked; the two header bytes are not validated.
-            if (result[2] != 0x06)
+            if (result[2] != (byte)TerminalDataTypes.ACK)
             {
                 throw new InvalidOperationException();
             }
@@ -156,7 +156,7 @@ namespace Ralsafen.POS.TransactionSystems
             byte[] result = new byte[3];
             // No timeout of its own; it relies on the caller's token.
             await Stream.ReadExactlyAsync(result, cancellationToken).ConfigureAwait(false);
-            if (result[2] != 0x04)
+            if (result[2] != (byte)TerminalDataTypes.EOT)
             {
                 throw new InvalidOperationException();
             }
@@ -167,7 +167,7 @@ namespace Ralsafen.POS.TransactionSystems
         private async ValueTask<bool> WriteAckAsync(CancellationToken cancellationToken = default)
         {
             if (Stream == null) return false;
-            await Stream.WriteAsync(new byte[] { 0x00, 0x01, 0x06 }, cancellationToken).ConfigureAwait(false);
+            await Stream.WriteAsync(new byte[] { 0x00, 0x01, (byte)TerminalDataTypes.ACK }, cancellationToken).ConfigureAwait(false);
             return true;
         }
     }
