@@ -92,14 +92,14 @@ public class Privat24MessagePipe
                 {
                     // Raw buffers may already end with the terminator; one is appended only when
                     // missing, so a frame never ends with two. An empty buffer would throw here.
-                    var hasZeroBinary = buffer[^1] == 0;
+                    var hasZeroBinary = buffer[^1] == delimiter;
                     var length = hasZeroBinary ? buffer.Length : buffer.Length + 1;
                     var memory = pw.GetMemory(length);
                     buffer.CopyTo(memory.Span);
                     if (!hasZeroBinary)
                     {
                         var span = memory.Span;
-                        span[length - 1] = 0x0;
+                        span[length - 1] = delimiter;
                     }
 
                     pw.Advance(length);
