@@ -262,10 +262,7 @@ public class Privat24MessagePipe
         var reader = new Utf8JsonReader(payload);
         try
         {
-            var privatResponse =
-                JsonSerializer.Deserialize<Privat24TransactionMessageResult>(ref reader, _options);
-
-            return privatResponse;
+            return JsonSerializer.Deserialize<Privat24TransactionMessageResult>(ref reader, _options);
         }
         catch
         {

@@ -182,10 +182,8 @@ public abstract class PrivatJsonTransportProvider: BaseTransportProvider
         try
         {
             await WriteAsync(_firstPing, cancellationToken).ConfigureAwait(false);
-            var pingDeviceResult = await TryReadMessageAsync(Privat24Method.PingDevice, cancellationToken)
+            return await TryReadMessageAsync(Privat24Method.PingDevice, cancellationToken)
                 .ConfigureAwait(false);
-
-            return pingDeviceResult;
         }
         finally
         {
@@ -205,9 +203,8 @@ public abstract class PrivatJsonTransportProvider: BaseTransportProvider
         try
         {
             await WriteAsync(_identity, cancellationToken).ConfigureAwait(false);
-            var identityDeviceResult = await TryReadMessageAsync(Privat24Method.ServiceMessage, cancellationToken)
+            return await TryReadMessageAsync(Privat24Method.ServiceMessage, cancellationToken)
                 .ConfigureAwait(false);
-            return identityDeviceResult;
         }
         finally
         {
@@ -264,9 +261,8 @@ public abstract class PrivatJsonTransportProvider: BaseTransportProvider
             }
             await WriteAsync(data, cancellationToken).ConfigureAwait(false);
 
-            var responseMessage = await TryReadMessageAsync(data.Method, cancellationToken)
+            return await TryReadMessageAsync(data.Method, cancellationToken)
                 .ConfigureAwait(false);
-            return responseMessage;
         }
         finally
         {
