@@ -349,9 +349,8 @@ namespace Ralsafen.POS.TransactionSystems
             }
             catch (UnknownResultException ex)
             {
-                // The "?? null" changes nothing; a null result falls through to the rethrow.
                 var cancelAccepted =
-                    await ForceCancelAsync(ex.SessionNumber.ToString(), CancellationToken.None) ?? null;
+                    await ForceCancelAsync(ex.SessionNumber.ToString(), CancellationToken.None);
                 if ((cancelAccepted?.IsSuccess) ?? false)
                 {
                     await Task.Delay(2000).ConfigureAwait(false);
