@@ -10,7 +10,7 @@ using Ralsafen.Payment.Core.Application.Queries.Devices;
 using Ralsafen.Payment.Core.Application.Services.Login;
 using Ralsafen.Payment.Core.Application.Services.Order;
 using Ralsafen.Payment.Core.Application.Services.Receipts;
-using Ralsafen.Payment.Core.Application.Services.Vchasno.ReciptFactory;
+using Ralsafen.Payment.Core.Application.Services.Vchasno.ReceiptFactory;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Ralsafen.Payment.Core;

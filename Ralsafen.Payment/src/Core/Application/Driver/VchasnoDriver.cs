@@ -4,7 +4,7 @@ using Kasa.Vchasno.Client.Models.Responses;
 using Ralsafen.Payment.Core.Application.Context;
 using Ralsafen.Payment.Core.Application.HttpClients;
 using Ralsafen.Payment.Core.Application.Services.Vchasno;
-using Ralsafen.Payment.Core.Application.Services.Vchasno.ReciptFactory;
+using Ralsafen.Payment.Core.Application.Services.Vchasno.ReceiptFactory;
 using Ralsafen.Payment.Data;
 using Ralsafen.Payment.Data.Entities;
 using Ralsafen.Payment.Data.Models;

@@ -5,7 +5,7 @@ using Ralsafen.Payment.Data.Models;
 using Receipt = Kasa.Vchasno.Client.Models.Requests.Receipt;
 using ReceiptPayment = Kasa.Vchasno.Client.Models.Requests.ReceiptPayment;
 
-namespace Ralsafen.Payment.Core.Application.Services.Vchasno.ReciptFactory;
+namespace Ralsafen.Payment.Core.Application.Services.Vchasno.ReceiptFactory;
 
 /// <summary>
 /// Maps a stored payment task to a request for the cloud fiscal register.

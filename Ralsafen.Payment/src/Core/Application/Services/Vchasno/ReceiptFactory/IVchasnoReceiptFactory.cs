@@ -3,7 +3,7 @@ using Ralsafen.Payment.Data.Entities;
 using Ralsafen.Payment.Data.Models;
 using Receipt = Kasa.Vchasno.Client.Models.Requests.Receipt;
 
-namespace Ralsafen.Payment.Core.Application.Services.Vchasno.ReciptFactory;
+namespace Ralsafen.Payment.Core.Application.Services.Vchasno.ReceiptFactory;
 
 public interface IVchasnoReceiptFactory
 {
