@@ -61,7 +61,7 @@ public class OrderTests : IAsyncLifetime
         await using var db = await _core.Factory.CreateDbContextAsync();
         Assert.Equal(ReceiptSyncStatus.Error, (await db.Receipts.SingleAsync()).Status);
         Assert.Equal(0, driver.LastReceiptNum);
-        Assert.Equal(EventSererity.Error, _core.Notifications.Events.Single().Event.Sererity);
+        Assert.Equal(EventSeverity.Error, _core.Notifications.Events.Single().Event.Severity);
     }
 
     [Fact]
@@ -173,14 +173,14 @@ public class OrderTests : IAsyncLifetime
         Assert.Equal(200, stored[0].ServiceReceiptSum);
         Assert.Equal(0, (await driver.GetShiftStatus()).Cash);
 
-        var events = _core.Notifications.Events.Select(x => (x.Event.Trigger, x.Event.Sererity)).ToList();
+        var events = _core.Notifications.Events.Select(x => (x.Event.Trigger, x.Event.Severity)).ToList();
         Assert.Equal(
         [
-            (EventTrigger.ServiceReceipt, EventSererity.Success), (EventTrigger.ServiceReceipt, EventSererity.Error),
-            (EventTrigger.XReport, EventSererity.Success), (EventTrigger.NullReceipt, EventSererity.Success),
-            (EventTrigger.DuplicateReceipt, EventSererity.Success), (EventTrigger.PeriodicReport, EventSererity.Error),
-            (EventTrigger.PeriodicReport, EventSererity.Success), (EventTrigger.Report, EventSererity.Error),
-            (EventTrigger.ZReport, EventSererity.Success),
+            (EventTrigger.ServiceReceipt, EventSeverity.Success), (EventTrigger.ServiceReceipt, EventSeverity.Error),
+            (EventTrigger.XReport, EventSeverity.Success), (EventTrigger.NullReceipt, EventSeverity.Success),
+            (EventTrigger.DuplicateReceipt, EventSeverity.Success), (EventTrigger.PeriodicReport, EventSeverity.Error),
+            (EventTrigger.PeriodicReport, EventSeverity.Success), (EventTrigger.Report, EventSeverity.Error),
+            (EventTrigger.ZReport, EventSeverity.Success),
         ], events);
         Assert.Equal("Wrong report period", _core.Notifications.Events[5].Event.DriverResult.ErrorText);
     }

@@ -34,16 +34,16 @@ namespace Ralsafen.Pay.ViewModels
 
             // Any severity not listed falls back to Informational, so a new enum value still
             // renders instead of throwing.
-            Wpf.Ui.Controls.InfoBarSeverity severity = notificationEvent.Sererity switch
+            Wpf.Ui.Controls.InfoBarSeverity severity = notificationEvent.Severity switch
             {
-                EventSererity.Info => Wpf.Ui.Controls.InfoBarSeverity.Informational,
-                EventSererity.Warning => Wpf.Ui.Controls.InfoBarSeverity.Warning,
-                EventSererity.Success => Wpf.Ui.Controls.InfoBarSeverity.Success,
-                EventSererity.Error => Wpf.Ui.Controls.InfoBarSeverity.Error,
+                EventSeverity.Info => Wpf.Ui.Controls.InfoBarSeverity.Informational,
+                EventSeverity.Warning => Wpf.Ui.Controls.InfoBarSeverity.Warning,
+                EventSeverity.Success => Wpf.Ui.Controls.InfoBarSeverity.Success,
+                EventSeverity.Error => Wpf.Ui.Controls.InfoBarSeverity.Error,
                 _ => Wpf.Ui.Controls.InfoBarSeverity.Informational
             };
 
-            // The null check here comes after Trigger and Sererity were already read above, so a
+            // The null check here comes after Trigger and Severity were already read above, so a
             // null event fails before reaching it. A driver result, when present, goes before the
             // message, and an empty message with it is still shown.
             string message = 
@@ -51,9 +51,9 @@ namespace Ralsafen.Pay.ViewModels
                     notificationEvent.DriverResult is null ? 
                         (!string.IsNullOrEmpty(notificationEvent.Message) ? 
                             $"[{notificationEvent.At:dd.MM.yy HH:mm:ss}] {notificationEvent.Message}" : 
-                            notificationEvent.Sererity == EventSererity.Success ?
+                            notificationEvent.Severity == EventSeverity.Success ?
                                 $"[{notificationEvent.At:dd.MM.yy HH:mm:ss}] {Properties.Strings.Success}!" :
-                                notificationEvent.Sererity == EventSererity.Error ?
+                                notificationEvent.Severity == EventSeverity.Error ?
                                     $"[{notificationEvent.At:dd.MM.yy HH:mm:ss}] {Properties.Strings.Error}!" : $"[{notificationEvent.At:dd.MM.yy HH:mm:ss}]") :
                         $"[{notificationEvent.At:dd.MM.yy HH:mm:ss}] {notificationEvent.DriverResult} {notificationEvent.Message}" :
                     $"[{notificationEvent.At:dd.MM.yy HH:mm:ss}]";

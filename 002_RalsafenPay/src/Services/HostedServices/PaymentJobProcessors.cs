@@ -90,7 +90,7 @@ public sealed class PaymentJobProcessors : IDisposable, IAsyncDisposable {
         await _hubConnection.StartAsync(cancellationToken);
 
         Interlocked.Exchange(ref _status, (int)PaymentJobStatus.Running);
-        _notificationHubProvider.Fire(_device!.Id, new NotificationEvent(EventTrigger.RemoteCommendStart, EventSererity.Information));
+        _notificationHubProvider.Fire(_device!.Id, new NotificationEvent(EventTrigger.RemoteCommendStart, EventSeverity.Information));
 
         return PaymentJobResult.Success;
     }
@@ -171,7 +171,7 @@ public sealed class PaymentJobProcessors : IDisposable, IAsyncDisposable {
         Interlocked.Exchange(ref _status, (int)PaymentJobStatus.Stop);
         if (_device != null)
         {
-            _notificationHubProvider.Fire(_device.Id, new NotificationEvent(EventTrigger.RemoteCommendStop, EventSererity.Information));
+            _notificationHubProvider.Fire(_device.Id, new NotificationEvent(EventTrigger.RemoteCommendStop, EventSeverity.Information));
         }
         return PaymentJobResult.Success;
     }

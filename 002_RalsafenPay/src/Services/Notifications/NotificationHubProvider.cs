@@ -13,11 +13,11 @@ public sealed partial class NotificationHubProvider(ILogger<NotificationHubProvi
     [LoggerMessage(
         EventName = "NotificationHubProviderError",
         Level = LogLevel.Error,
-        Message = "Message on sending notification for device : {Device} trigger: {Trigger}; severity: {Sererity}",
+        Message = "Message on sending notification for device : {Device} trigger: {Trigger}; severity: {Severity}",
         EventId = 1,
         SkipEnabledCheck = true
     )]
-    private partial void LogError(Exception ex, int device, EventTrigger trigger, EventSererity sererity);
+    private partial void LogError(Exception ex, int device, EventTrigger trigger, EventSeverity severity);
 
     /// <summary>
     /// Raises the event on the UI dispatcher thread so handlers can touch WPF controls; with no
@@ -34,7 +34,7 @@ public sealed partial class NotificationHubProvider(ILogger<NotificationHubProvi
         }
         catch (Exception ex)
         {
-            LogError(ex, deviceId, notificationEvent.Trigger, notificationEvent.Sererity);
+            LogError(ex, deviceId, notificationEvent.Trigger, notificationEvent.Severity);
         }
     }
 

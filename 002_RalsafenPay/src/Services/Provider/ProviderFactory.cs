@@ -70,7 +70,7 @@ namespace Ralsafen.Pay.Services.Provider
             }
             // The failure details are read before Dispose, which releases the driver.
             DriverResult result = await provider.GetLastDriverResult();
-            notificationHubProvider.Fire(device.Id, new NotificationEvent(EventTrigger.DeviceConnected, EventSererity.Error, result));
+            notificationHubProvider.Fire(device.Id, new NotificationEvent(EventTrigger.DeviceConnected, EventSeverity.Error, result));
             provider.Dispose();
             return null;
         }

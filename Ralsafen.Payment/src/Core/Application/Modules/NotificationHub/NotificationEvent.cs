@@ -4,7 +4,7 @@ using Ralsafen.Payment.Services;
 
 public record NotificationEvent(
 	Ralsafen.Payment.Core.Application.Modules.NotificationHub.EventTrigger Trigger,
-	Ralsafen.Payment.Core.Application.Modules.NotificationHub.EventSererity Sererity = EventSererity.Info,
+	Ralsafen.Payment.Core.Application.Modules.NotificationHub.EventSeverity Severity = EventSeverity.Info,
 	DriverResult DriverResult = null,
 	string Message = null)
 {

@@ -149,14 +149,14 @@ public partial class OrderService : IOrderService
         {
             _notificationHubProvider.Fire(
                 driver.CurrentDevice.Id,
-                new NotificationEvent(eventTrigger, EventSererity.Success))
+                new NotificationEvent(eventTrigger, EventSeverity.Success))
                 ;
         }
         else
         {
             _notificationHubProvider.Fire(
                 driver.CurrentDevice.Id,
-                new NotificationEvent(eventTrigger, EventSererity.Error, result));
+                new NotificationEvent(eventTrigger, EventSeverity.Error, result));
         }
     }
 
@@ -168,13 +168,13 @@ public partial class OrderService : IOrderService
             await _receiptsService.ServiceReceiptAsync(driver, sum);
             _notificationHubProvider.Fire(
                 driver.CurrentDevice.Id,
-                new NotificationEvent(EventTrigger.ServiceReceipt, EventSererity.Success, result, $"Сума: {sum}"));
+                new NotificationEvent(EventTrigger.ServiceReceipt, EventSeverity.Success, result, $"Сума: {sum}"));
         }
         else
         {
             _notificationHubProvider.Fire(
                 driver.CurrentDevice.Id,
-                new NotificationEvent(EventTrigger.ServiceReceipt, EventSererity.Error, result, default(string)));
+                new NotificationEvent(EventTrigger.ServiceReceipt, EventSeverity.Error, result, default(string)));
         }
         return result;
     }
@@ -239,7 +239,7 @@ public partial class OrderService : IOrderService
                         ReceiptId = receipt.Id,
                         ResultPaymentInformation = printinResult.Task.ResultPaymentInformation
                     };
-                    _notificationHubProvider.Fire(driver.CurrentDevice.Id, new NotificationEvent(EventTrigger.Receipt, EventSererity.Success, Message: paymentTask.Format()));
+                    _notificationHubProvider.Fire(driver.CurrentDevice.Id, new NotificationEvent(EventTrigger.Receipt, EventSeverity.Success, Message: paymentTask.Format()));
                     return new OrderResult(receipt, paymentTask, printinResult);
                 }
                 // A failed print is stored as Error; the next attempt goes through
@@ -253,7 +253,7 @@ public partial class OrderService : IOrderService
                     ErrorDetails = printinResult.Result.ErrorExText,
                     ReceiptId = receipt.Id
                 };
-                _notificationHubProvider.Fire(driver.CurrentDevice.Id, new NotificationEvent(EventTrigger.Receipt, EventSererity.Error, printinResult.Result, Message: paymentTask.Format()));
+                _notificationHubProvider.Fire(driver.CurrentDevice.Id, new NotificationEvent(EventTrigger.Receipt, EventSeverity.Error, printinResult.Result, Message: paymentTask.Format()));
                 return new OrderResult(receipt, paymentTask, printinResult);
             }
             paymentTask = paymentTask with
@@ -276,7 +276,7 @@ public partial class OrderService : IOrderService
             LogError(e, paymentTask.Receipt.BookingId);
             // The last driver result is fetched inside the catch; if that call throws, that
             // exception escapes in place of the OrderException.
-            _notificationHubProvider.Fire(driver.CurrentDevice.Id, new NotificationEvent(EventTrigger.Receipt, EventSererity.Error, await driver.GetLastDriverResult(), e.GetBaseException().Message));
+            _notificationHubProvider.Fire(driver.CurrentDevice.Id, new NotificationEvent(EventTrigger.Receipt, EventSeverity.Error, await driver.GetLastDriverResult(), e.GetBaseException().Message));
             // Every failure is wrapped, cancellation included, so callers see OrderException
             // rather than OperationCanceledException.
             throw new OrderException(paymentTask, e);

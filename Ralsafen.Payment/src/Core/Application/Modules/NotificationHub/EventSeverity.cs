@@ -3,7 +3,7 @@ namespace Ralsafen.Payment.Core.Application.Modules.NotificationHub
     /// <summary>
     /// Values 2 is left out of the numbering.
     /// </summary>
-    public enum EventSererity
+    public enum EventSeverity
     {
         Success = 0,
         Error = 1,
