@@ -57,7 +57,7 @@ public class ArtsoftFiscalPrinter(Device device) : IArtsoftProvider
 
     public DriverResult GetFailed() => _failed;
 
-    public bool beginFiscalReceipt(int checkType, string caisherName)
+    public bool beginFiscalReceipt(int checkType, string cashierName)
     {
         if (!Ready())
             return false;

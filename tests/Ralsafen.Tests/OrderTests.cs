@@ -29,7 +29,7 @@ public class OrderTests : IAsyncLifetime
         Assert.True(await driver.Start());
         var task = CoreServices.Task(1, new ReceiptPayment(150, 0, 0), operationId: Guid.NewGuid());
 
-        var printed = await Orders.ExecuteAsync(driver, task, new OrderOptions { Caisher = "Cashier" });
+        var printed = await Orders.ExecuteAsync(driver, task, new OrderOptions { Cashier = "Cashier" });
         Assert.Equal((PaymentTaskStatus.Printed, 1), (printed.Task.Status, printed.Task.CheckId));
         await using (var db = await _core.Factory.CreateDbContextAsync())
         {

@@ -28,7 +28,7 @@ public interface IDriver: IDisposable
     Task<ShiftStatus> GetShiftStatus();
     Task<DriverResult> OpenShift();
 
-    Task<DriverPaymentResult> Print(PaymentTask task, PrintinOptions options, CancellationToken cancellationToken = default);
+    Task<DriverPaymentResult> Print(PaymentTask task, PrintingOptions options, CancellationToken cancellationToken = default);
     Task<DriverResult> PrintDuplicateReceipt();
 
     Task<DriverResult> PrintNullReceipt();

@@ -55,7 +55,7 @@ namespace Ralsafen.Pay.Services.Dalsanor
             return Task.FromResult(DriverResult.Successed());
         }
 
-        public async Task<DriverPaymentResult> Print(PaymentTask task, PrintinOptions options, CancellationToken cancellationToken = default)
+        public async Task<DriverPaymentResult> Print(PaymentTask task, PrintingOptions options, CancellationToken cancellationToken = default)
         {
             if (!_isOpenned)
             {

@@ -111,7 +111,7 @@ internal sealed class DalsanorProvider(
     /// All non-cash kinds (cashless, account, card, online) are summed into one cashless amount;
     /// for example cash 10 and card 5 give Sum 15 and CashlessSum 5.
     /// </summary>
-    public async Task<DriverPaymentResult> Print(PaymentTask task, Payment.Services.PrintinOptions options, CancellationToken cancellationToken = default)
+    public async Task<DriverPaymentResult> Print(PaymentTask task, Payment.Services.PrintingOptions options, CancellationToken cancellationToken = default)
     {
         if (_token is null)
         {
@@ -124,7 +124,7 @@ internal sealed class DalsanorProvider(
         var cashless = task.Receipt.ReceiptPayment.Cashless + task.Receipt.ReceiptPayment.Account + task.Receipt.ReceiptPayment.Card + task.Receipt.ReceiptPayment.Online;
         var receipt = new DalsanorReceipt()
         {
-            Cashier = options.Caisher,
+            Cashier = options.Cashier,
             Currency = "AZN",
             CashlessSum = cashless,
             CashSum = cash,

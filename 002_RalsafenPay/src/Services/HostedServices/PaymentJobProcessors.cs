@@ -266,7 +266,7 @@ public sealed class PaymentJobProcessors : IDisposable, IAsyncDisposable {
             // OperationCanceledException.
             OrderResult orderResult = await orderService.ExecuteAsync(driver, paymentTask, new OrderOptions()
             {
-                Caisher = _currentCashier,
+                Cashier = _currentCashier,
                 UsePosTerminal = UsePosTerminal,
                 Begin = async (task, cancellationToken) =>
                 {

@@ -194,7 +194,7 @@ namespace Ralsafen.Payment.Core.Application.Driver
             LogDriverError(operation, ret);
             return ret;
         }
-        public async Task<DriverPaymentResult> Print(PaymentTask task, PrintinOptions options, CancellationToken cancellationToken = default)
+        public async Task<DriverPaymentResult> Print(PaymentTask task, PrintingOptions options, CancellationToken cancellationToken = default)
         {
             PosTerminalOperationResult? posTerminalOperationResult = null;
             using var _ = _logger.BeginScope(
@@ -213,7 +213,7 @@ namespace Ralsafen.Payment.Core.Application.Driver
                 LogBegin();
                 // Any failure after the receipt is opened must void it, otherwise the register is
                 // left with an open receipt that blocks the next one.
-                if (!_driver.beginFiscalReceipt(receipt.CheckType(), options.Caisher ?? "Касир 1"))
+                if (!_driver.beginFiscalReceipt(receipt.CheckType(), options.Cashier ?? "Касир 1"))
                 {
                     var result = LogDriverError("beginFiscalReceipt");
                     _driver.printRecVoid();

@@ -24,7 +24,7 @@ namespace Ralsafen.Payment.Core.Application.Driver
         /// <summary>
         /// A receipt is built by begin, items, totals and end calls in that order.
         /// </summary>
-        bool beginFiscalReceipt(int checkType, string caisherName);
+        bool beginFiscalReceipt(int checkType, string cashierName);
 
         bool endFiscalReceipt();
 

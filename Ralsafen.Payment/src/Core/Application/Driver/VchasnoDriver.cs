@@ -110,7 +110,7 @@ namespace Ralsafen.Payment.Core.Application.Driver
                 OpenedAt = s.Info.OpenedAt !
             };
         }
-        public async Task<DriverPaymentResult> Print(PaymentTask task, PrintinOptions options, CancellationToken cancellationToken = default)
+        public async Task<DriverPaymentResult> Print(PaymentTask task, PrintingOptions options, CancellationToken cancellationToken = default)
         {
             // Sync runs before the receipt is built, unlike the report methods which sync
             // afterwards.

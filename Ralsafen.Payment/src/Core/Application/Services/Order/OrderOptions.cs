@@ -9,6 +9,6 @@ public class OrderOptions
     /// </summary>
     public Func<PaymentTask, CancellationToken, Task> Started { get; init; } = (_, _) => Task.CompletedTask;
     public Func<PaymentTask, CancellationToken, Task> Begin { get; init; } = (_, _) => Task.CompletedTask;
-    public string? Caisher { get; init; }
+    public string? Cashier { get; init; }
     public bool UsePosTerminal { get; init; } = false;
 }

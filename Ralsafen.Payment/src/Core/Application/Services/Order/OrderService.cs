@@ -183,8 +183,8 @@ public partial class OrderService : IOrderService
     {
         // An explicit cashier from the options wins; otherwise the current user's short name is
         // used, and it may be null.
-        var caisher = !string.IsNullOrEmpty(orderOptions.Caisher) ? orderOptions.Caisher : _context.User?.GetShortName();
-        LogBeing(paymentTask.Receipt.BookingId, caisher);
+        var cashier = !string.IsNullOrEmpty(orderOptions.Cashier) ? orderOptions.Cashier : _context.User?.GetShortName();
+        LogBegin(paymentTask.Receipt.BookingId, cashier);
         Receipt? receipt = null;
         var acquired = false;
         try
@@ -219,7 +219,7 @@ public partial class OrderService : IOrderService
                 // Begin sees the task with the receipt id, so it can link the receipt before the
                 // device is called.
                 await orderOptions.Begin(paymentTask, CancellationToken.None);
-                var printinResult = await driver.Print(paymentTask, new PrintinOptions(caisher, orderOptions.UsePosTerminal), cancellationToken);
+                var printinResult = await driver.Print(paymentTask, new PrintingOptions(cashier, orderOptions.UsePosTerminal), cancellationToken);
                 if (printinResult.Success)
                 {
                     // The Print status is saved before returning; a later call with the same task
@@ -316,8 +316,8 @@ public partial class OrderService : IOrderService
        EventId = 1,
        SkipEnabledCheck = true,
        Level = LogLevel.Information,
-       Message = "begin processing booking: {BookingId} and caisher: {Caisher}")]
-    private partial void LogBeing(int bookingId, string? caisher);
+       Message = "begin processing booking: {BookingId} and cashier: {Cashier}")]
+    private partial void LogBegin(int bookingId, string? cashier);
 
     [LoggerMessage(
        EventId = 2,
