@@ -219,42 +219,42 @@ public partial class OrderService : IOrderService
                 // Begin sees the task with the receipt id, so it can link the receipt before the
                 // device is called.
                 await orderOptions.Begin(paymentTask, CancellationToken.None);
-                var printinResult = await driver.Print(paymentTask, new PrintingOptions(cashier, orderOptions.UsePosTerminal), cancellationToken);
-                if (printinResult.Success)
+                var printingResult = await driver.Print(paymentTask, new PrintingOptions(cashier, orderOptions.UsePosTerminal), cancellationToken);
+                if (printingResult.Success)
                 {
                     // The Print status is saved before returning; a later call with the same task
                     // then takes the already-printed path.
-                    await _receiptsService.SetStatusAsync(receipt, ReceiptSyncStatus.Print, printinResult, CancellationToken.None);
+                    await _receiptsService.SetStatusAsync(receipt, ReceiptSyncStatus.Print, printingResult, CancellationToken.None);
 
                     paymentTask = paymentTask with
                     {
                         Status = PaymentTaskStatus.Printed,
-                        CheckId = printinResult.CheckId,
-                        VchasnoId = printinResult.VchasnoId,
+                        CheckId = printingResult.CheckId,
+                        VchasnoId = printingResult.VchasnoId,
                         DeviceSerialNumber = driver.SerialNumber,
-                        FiscalNumber = printinResult.FiscalNumber,
-                        DalsanorReceiptNumber = printinResult.DalsanorReceiptNumber,
-                        QrCodeLink = printinResult.CheckUrl,
-                        VchasnoReceiptKey = printinResult.Tag,
+                        FiscalNumber = printingResult.FiscalNumber,
+                        DalsanorReceiptNumber = printingResult.DalsanorReceiptNumber,
+                        QrCodeLink = printingResult.CheckUrl,
+                        VchasnoReceiptKey = printingResult.Tag,
                         ReceiptId = receipt.Id,
-                        ResultPaymentInformation = printinResult.Task.ResultPaymentInformation
+                        ResultPaymentInformation = printingResult.Task.ResultPaymentInformation
                     };
                     _notificationHubProvider.Fire(driver.CurrentDevice.Id, new NotificationEvent(EventTrigger.Receipt, EventSeverity.Success, Message: paymentTask.Format()));
-                    return new OrderResult(receipt, paymentTask, printinResult);
+                    return new OrderResult(receipt, paymentTask, printingResult);
                 }
                 // A failed print is stored as Error; the next attempt goes through
                 // CreateOrResetReceipt again.
-                await _receiptsService.SetStatusAsync(receipt, ReceiptSyncStatus.Error, printinResult, CancellationToken.None);
+                await _receiptsService.SetStatusAsync(receipt, ReceiptSyncStatus.Error, printingResult, CancellationToken.None);
 
                 paymentTask = paymentTask with
                 {
                     Status = PaymentTaskStatus.Error,
-                    Error = printinResult.Result.ErrorText,
-                    ErrorDetails = printinResult.Result.ErrorExText,
+                    Error = printingResult.Result.ErrorText,
+                    ErrorDetails = printingResult.Result.ErrorExText,
                     ReceiptId = receipt.Id
                 };
-                _notificationHubProvider.Fire(driver.CurrentDevice.Id, new NotificationEvent(EventTrigger.Receipt, EventSeverity.Error, printinResult.Result, Message: paymentTask.Format()));
-                return new OrderResult(receipt, paymentTask, printinResult);
+                _notificationHubProvider.Fire(driver.CurrentDevice.Id, new NotificationEvent(EventTrigger.Receipt, EventSeverity.Error, printingResult.Result, Message: paymentTask.Format()));
+                return new OrderResult(receipt, paymentTask, printingResult);
             }
             paymentTask = paymentTask with
             {
