@@ -1,7 +1,7 @@
 namespace Ralsafen.Pay.Controls;
 
 /// <summary>
-/// Record equality compares all three values, so the same dates with a different IsFool flag are
+/// Record equality compares all three values, so the same dates with a different IsFull flag are
 /// unequal.
 /// </summary>
-public record PeriodicReportArgs(DateTime From, DateTime To, Boolean IsFool);
+public record PeriodicReportArgs(DateTime From, DateTime To, Boolean IsFull);

@@ -136,7 +136,7 @@ public partial class WorkControl : UserControl
     {
         DateTime? from = From.SelectedDate;
         DateTime? to = To.SelectedDate;
-        var isFool = this.IsFool.IsChecked.GetValueOrDefault();
+        var isFull = this.IsFull.IsChecked.GetValueOrDefault();
 
         // Both dates must be picked, or no command runs and the click is silently ignored. The
         // order of the two dates is not checked here.
@@ -145,7 +145,7 @@ public partial class WorkControl : UserControl
             return;
         }
 
-        PeriodicReportCommand?.Execute(new PeriodicReportArgs(from.Value, to.Value, isFool));
+        PeriodicReportCommand?.Execute(new PeriodicReportArgs(from.Value, to.Value, isFull));
     }
 
     private void CustomReport_Click(object sender, RoutedEventArgs e)

@@ -236,7 +236,7 @@ public partial class WorkginDeviceModel : ObservableObject
         if (driver is null)
             return;
 
-        await _orderService?.PrintPeriodicReport(driver, args.From, args.To, args.IsFool)!;
+        await _orderService?.PrintPeriodicReport(driver, args.From, args.To, args.IsFull)!;
         await UpdateData(driver);
     }
 

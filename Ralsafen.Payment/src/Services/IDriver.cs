@@ -33,9 +33,9 @@ public interface IDriver: IDisposable
 
     Task<DriverResult> PrintNullReceipt();
     /// <summary>
-    /// isFool as passed through chooses between the two forms of the periodic report.
+    /// isFull as passed through chooses between the two forms of the periodic report.
     /// </summary>
-    Task<DriverResult> PrintPeriodicReport(DateTime from, DateTime to, bool isFool);
+    Task<DriverResult> PrintPeriodicReport(DateTime from, DateTime to, bool isFull);
     Task<DriverResult> PrintReport(int type);
     Task<DriverResult> PrintXReport();
 

@@ -75,7 +75,7 @@ namespace Ralsafen.Pay.Services.Dalsanor
             return Task.FromResult(DriverResult.Successed());
         }
 
-        public Task<DriverResult> PrintPeriodicReport(DateTime from, DateTime to, bool isFool) => Task.FromResult(DriverResult.Successed());
+        public Task<DriverResult> PrintPeriodicReport(DateTime from, DateTime to, bool isFull) => Task.FromResult(DriverResult.Successed());
         public Task<DriverResult> PrintReport(int type)
         {
             LastReceiptNum++;

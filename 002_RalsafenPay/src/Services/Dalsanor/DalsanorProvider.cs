@@ -218,7 +218,7 @@ internal sealed class DalsanorProvider(
 
     public Task<DriverResult> PrintDuplicateReceipt() => Task.FromResult(DriverResult.Successed());
     public Task<DriverResult> PrintNullReceipt() => Task.FromResult(DriverResult.Successed());
-    public Task<DriverResult> PrintPeriodicReport(DateTime from, DateTime to, bool isFool) => Task.FromResult(DriverResult.Successed());
+    public Task<DriverResult> PrintPeriodicReport(DateTime from, DateTime to, bool isFull) => Task.FromResult(DriverResult.Successed());
     public Task<DriverResult> PrintReport(int type) => Task.FromResult(DriverResult.Successed());
 
     public async Task<DriverResult> PrintXReport()

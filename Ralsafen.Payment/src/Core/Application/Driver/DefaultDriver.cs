@@ -142,11 +142,11 @@ namespace Ralsafen.Payment.Core.Application.Driver
             return Task.FromResult(DriverResult.Successed());
         }
 
-        public Task<DriverResult> PrintPeriodicReport(DateTime from, DateTime to, bool isFool)
+        public Task<DriverResult> PrintPeriodicReport(DateTime from, DateTime to, bool isFull)
         {
-            // The driver takes a 1 when isFool is false and a 0 when it is true. Dates use the
+            // The driver takes a 1 when isFull is false and a 0 when it is true. Dates use the
             // ddMMyy format, so the first of March 2024 becomes "010324".
-            if (!_driver.printPeriodicReport(!isFool ? 1 : 0, from.ToString("ddMMyy"), to.ToString("ddMMyy")))
+            if (!_driver.printPeriodicReport(!isFull ? 1 : 0, from.ToString("ddMMyy"), to.ToString("ddMMyy")))
             {
                 return Task.FromResult(_driver.GetFailed());
             }

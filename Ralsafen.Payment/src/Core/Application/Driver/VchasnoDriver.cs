@@ -208,7 +208,7 @@ namespace Ralsafen.Payment.Core.Application.Driver
             throw new NotSupportedException();
         }
 
-        public Task<DriverResult> PrintPeriodicReport(DateTime from, DateTime to, bool isFool)
+        public Task<DriverResult> PrintPeriodicReport(DateTime from, DateTime to, bool isFull)
         {
             throw new NotSupportedException();
         }

@@ -22,7 +22,7 @@ namespace Ralsafen.Payment.Core.Application.Services.Order
         Task<DriverResult> ServiceReceipt(IDriver driver, double sum);
         Task<DriverResult> XReport(IDriver driver);
         Task<DriverResult> ZReport(IDriver driver);
-        Task<DriverResult> PrintPeriodicReport(IDriver driver, DateTime from, DateTime to, bool isFool);
+        Task<DriverResult> PrintPeriodicReport(IDriver driver, DateTime from, DateTime to, bool isFull);
         Task<DriverResult> PrintDuplicateReceipt(IDriver driver);
         Task<DriverResult> PrintNullReceiptAsync(IDriver driver);
         Task<DriverResult> PrintReport(IDriver driver, int type);

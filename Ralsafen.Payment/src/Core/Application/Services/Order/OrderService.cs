@@ -132,9 +132,9 @@ public partial class OrderService : IOrderService
         return result;
     }
 
-    public async Task<DriverResult> PrintPeriodicReport(IDriver driver, DateTime from, DateTime to, bool isFool)
+    public async Task<DriverResult> PrintPeriodicReport(IDriver driver, DateTime from, DateTime to, bool isFull)
     {
-        var result = await driver.PrintPeriodicReport(from, to, isFool);
+        var result = await driver.PrintPeriodicReport(from, to, isFull);
         Notify(driver, result, EventTrigger.PeriodicReport);
         return result;
     }
