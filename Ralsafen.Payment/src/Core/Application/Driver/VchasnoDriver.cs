@@ -28,7 +28,7 @@ namespace Ralsafen.Payment.Core.Application.Driver
         IVchasnoSyncService vchasnoSyncService,
         IVchasnoProvider vchasnoProvider) : IDriver
     {
-        private readonly VchasnoProviderFactory _vchasnoPrividerFactory = vchasnoProviderFactory;
+        private readonly VchasnoProviderFactory _vchasnoProviderFactory = vchasnoProviderFactory;
         private readonly IVchasnoProvider _vchasnoProvider = vchasnoProvider;
         private readonly IVchasnoSyncService _vchasnoSyncService = vchasnoSyncService;
         private readonly IVchasnoReceiptFactory _vchasnoReceiptFactory = vchasnoReceiptFactory;
@@ -87,7 +87,7 @@ namespace Ralsafen.Payment.Core.Application.Driver
         /// </summary>
         public void Dispose()
         {
-            _vchasnoPrividerFactory.Dispose();
+            _vchasnoProviderFactory.Dispose();
         }
 
         public async Task<DriverResult> OpenShift()
