@@ -138,7 +138,7 @@ namespace Ralsafen.Payment.Core.Application.Driver
             result = DriverResult.FromVchasno(response);
 
             // The document code is passed to the constructor and also set as FiscalNumber.
-            return new DriverPaymentResult(task, result, (int?)null, response?.Info?.DocCode, (string?)null)
+            return new DriverPaymentResult(task, result, null, response?.Info?.DocCode, null)
             {
                 Tag = response.Tag,
                 FiscalNumber = response?.Info?.DocCode,
