@@ -231,7 +231,7 @@ namespace Ralsafen.Payment.Core.Application.Driver
                     // The discount is sent as a negative amount per line: discount 5 with count 3
                     // gives -15. A good without a classic tax falls back to the device default
                     // tax.
-                    if (!_driver.printRecItem(good.Name, (double)good.Cost, (double)good.Count, good.Tax.Classic ?? CurrentDevice.DefaultTax, (double)((decimal)good.Discount * good.Count * -1), 0))
+                    if (!_driver.printRecItem(good.Name, (double)good.Cost, (double)good.Count, good.Tax.Classic ?? CurrentDevice.DefaultTax, (double)(good.Discount * good.Count * -1), 0))
                     {
                         var result = LogDriverError("printRecItem");
                         _driver.printRecVoid();
@@ -355,7 +355,7 @@ namespace Ralsafen.Payment.Core.Application.Driver
                                 new GambitPaymentInformation(posTerminalOperationResult.PosTransaction!) : null
                         },
                         DriverResult.Successed(),
-                        (int)_driver.LastReceiptNum
+                        _driver.LastReceiptNum
                     );
                     return res;
                 }
