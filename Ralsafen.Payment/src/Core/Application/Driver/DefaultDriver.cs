@@ -348,7 +348,7 @@ namespace Ralsafen.Payment.Core.Application.Driver
                     // Terminal transaction details are attached only when a terminal sale
                     // succeeded; for every other payment path the result carries no payment
                     // information.
-                    var res = new DriverPaymentResult(
+                    return new DriverPaymentResult(
                         task with
                         {
                             ResultPaymentInformation = posTerminalOperationResult is not null && posTerminalOperationResult.IsSuccess ?
@@ -357,7 +357,6 @@ namespace Ralsafen.Payment.Core.Application.Driver
                         DriverResult.Successed(),
                         _driver.LastReceiptNum
                     );
-                    return res;
                 }
 
                 {
