@@ -147,7 +147,7 @@ public class ReceiptsService : IReceiptsService
     {
         await using var context = await _factory.CreateDbContextAsync(cancellationToken);
         
-        var r = new Receipt
+        var receipt = new Receipt
         {
             ReceiptType = ReceiptType.XReport,
             DeviceId = driver.CurrentDevice.Id,
@@ -160,7 +160,7 @@ public class ReceiptsService : IReceiptsService
             CreatedAt =  DateTimeOffset.Now,
         };
 
-        context.Receipts.Add(r);
+        context.Receipts.Add(receipt);
 
         await context.SaveChangesAsync(cancellationToken);
     }
