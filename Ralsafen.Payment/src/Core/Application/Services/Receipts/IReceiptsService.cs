@@ -25,7 +25,7 @@ namespace Ralsafen.Payment.Core.Application.Services.Receipts
         public Task<Receipt> SaveAsync(PaymentTask task, IDriver driver, ReceiptSyncStatus syncStatus, CancellationToken cancellationToken = default);
         public Task ServiceReceiptAsync(IDriver driver, double sum, CancellationToken cancellationToken = default);
         public Task<Receipt?> SetStatusAsync(PaymentTask task, ReceiptSyncStatus syncStatus, CancellationToken cancellationToken = default);
-        public Task<Receipt?> SetStatusAsync(Receipt task, ReceiptSyncStatus syncStatus, DriverPaymentResult? driverPaymentResult = null, CancellationToken cancellationToken = default);
+        public Task<Receipt?> SetStatusAsync(Receipt receipt, ReceiptSyncStatus syncStatus, DriverPaymentResult? driverPaymentResult = null, CancellationToken cancellationToken = default);
         public  Task<Receipt?> SetStatusAsync(int receiptId, ReceiptSyncStatus syncStatus, DriverPaymentResult? driverPaymentResult = null, CancellationToken cancellationToken = default);
         /// <summary>
         /// Checks a payment task and returns the matching receipt.

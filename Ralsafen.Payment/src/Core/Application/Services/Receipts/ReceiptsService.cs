@@ -221,8 +221,8 @@ public class ReceiptsService : IReceiptsService
         return target;
     }
 
-    public async Task<Receipt?> SetStatusAsync(Receipt task, ReceiptSyncStatus syncStatus, DriverPaymentResult? driverPaymentResult = null, CancellationToken cancellationToken = default) =>
-        await SetStatusAsync(task.Id, syncStatus, driverPaymentResult, cancellationToken);
+    public async Task<Receipt?> SetStatusAsync(Receipt receipt, ReceiptSyncStatus syncStatus, DriverPaymentResult? driverPaymentResult = null, CancellationToken cancellationToken = default) =>
+        await SetStatusAsync(receipt.Id, syncStatus, driverPaymentResult, cancellationToken);
 
     /// <summary>
     /// Replaces all status flags, unlike SetStatusAsync, which only adds.
