@@ -54,7 +54,7 @@ public class VchasnoSyncService : IVchasnoSyncService
                 if (result?.Info == null) continue;
 
                 // A receipt without a booking is sent with booking id 0.
-                var statistic = await _gambitHttpClient.UpdateVchasno(result.Tag, new UpdateVchasnoReceipt
+                var accepted = await _gambitHttpClient.UpdateVchasno(result.Tag, new UpdateVchasnoReceipt
                 (
                     receipt.BookingId ?? 0,
                     result.Info.DocCode,
@@ -63,7 +63,7 @@ public class VchasnoSyncService : IVchasnoSyncService
 
                 // Local fields change only when the booking system confirms, so an unconfirmed
                 // receipt is retried on the next run.
-                if (statistic)
+                if (accepted)
                 {
                     receipt.FiscalNumber = result.Info.DocCode;
                     receipt.VchasnoId = result.Info.DocCode;
