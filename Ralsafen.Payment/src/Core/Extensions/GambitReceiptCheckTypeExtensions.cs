@@ -2,7 +2,7 @@ using Ralsafen.Payment.Data.Models;
 
 namespace Ralsafen.Payment.Core.Extensions;
 
-public static class GambitReceiptDependencyInjectionExtensions
+public static class GambitReceiptCheckTypeExtensions
 {
     /// <summary>
     /// Return receipts map to 1 and sales to 0.
