@@ -9,8 +9,8 @@ namespace Ralsafen.Pay.ViewModels;
 public partial class HomeViewModel : ObservableObject
 {
     private readonly IDevicesQueryService _queryService;
-    [ObservableProperty] private List<WorkginDeviceModel>? _devices;
-    [ObservableProperty] private WorkginDeviceModel? _selected;
+    [ObservableProperty] private List<WorkingDeviceModel>? _devices;
+    [ObservableProperty] private WorkingDeviceModel? _selected;
 
     public HomeViewModel(IDevicesQueryService queryService)
     {
@@ -23,7 +23,7 @@ public partial class HomeViewModel : ObservableObject
        // Loads the working registers and preselects the first; with an empty list Selected becomes
        // null.
        var devices = await _queryService.GetRroAsync();
-       Devices = devices.ConvertAll(x => new WorkginDeviceModel(x));
+       Devices = devices.ConvertAll(x => new WorkingDeviceModel(x));
        Selected = Devices.FirstOrDefault();
     }
 

@@ -20,7 +20,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace Ralsafen.Pay.ViewModels;
 
-public partial class WorkginDeviceModel : ObservableObject
+public partial class WorkingDeviceModel : ObservableObject
 {
     private readonly PaymentJobAccessor _paymentJobAccessor;
     private PaymentJobProcessors? _paymentJobProcessors;
@@ -59,7 +59,7 @@ public partial class WorkginDeviceModel : ObservableObject
     /// field stays null and the device never starts. Commands that call services are never reached
     /// because Started stays false.
     /// </summary>
-    internal WorkginDeviceModel(string name)
+    internal WorkingDeviceModel(string name)
     {
         _device = new Device { Name = name, PrinterType = PrinterType.VirtualPrinter };
 
@@ -77,7 +77,7 @@ public partial class WorkginDeviceModel : ObservableObject
         CurrentCashier = name;
     }
 
-    public WorkginDeviceModel(Device device)
+    public WorkingDeviceModel(Device device)
     {
         _device = device;
         _printerFamily = FiscalPrinterFamily.Get(_device.PrinterType);
