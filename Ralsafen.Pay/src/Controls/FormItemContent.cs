@@ -17,14 +17,14 @@ namespace Ralsafen.Pay.Controls;
 [TemplatePart(Name = "Input")]
 [TemplatePart(Name = "ErrorIcon", Type = typeof(SymbolIcon))]
 [TemplatePart(Name = "ErrorBox", Type = typeof(TextBlock))]
-public class FromItemContent : ContentControl
+public class FormItemContent : ContentControl
 {
     public static readonly DependencyProperty HeaderTextProperty =
-        DependencyProperty.Register(nameof(HeaderText), typeof(string), typeof(FromItemContent),
+        DependencyProperty.Register(nameof(HeaderText), typeof(string), typeof(FormItemContent),
             new PropertyMetadata(null));
 
     public static readonly DependencyProperty PropertyNameProperty =
-        DependencyProperty.Register(nameof(PropertyName), typeof(string), typeof(FromItemContent),
+        DependencyProperty.Register(nameof(PropertyName), typeof(string), typeof(FormItemContent),
             new PropertyMetadata(PropertyNameProperty, OnPropertyNamePropertyChanged));
 
     private Control? _control;
@@ -34,12 +34,12 @@ public class FromItemContent : ContentControl
     private INotifyDataErrorInfo? _oldDataContext;
     private SymbolIcon? _symbolIcon;
 
-    public FromItemContent()
+    public FormItemContent()
     {
-        DataContextChanged += FromItemContent_DataContextChanged;
+        DataContextChanged += FormItemContent_DataContextChanged;
     }
 
-    private void FromItemContent_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+    private void FormItemContent_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
     {
         // The old context's subscription is removed, so a replaced context no longer updates this
         // field, and the new context's errors are shown.
@@ -88,7 +88,7 @@ public class FromItemContent : ContentControl
     private static void OnPropertyNamePropertyChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args)
     {
         // A null or empty name triggers no refresh.
-        if (args.NewValue is string { Length: > 0 }) ((FromItemContent)sender).RefreshErrors();
+        if (args.NewValue is string { Length: > 0 }) ((FormItemContent)sender).RefreshErrors();
     }
 
     private void RefreshErrors()
