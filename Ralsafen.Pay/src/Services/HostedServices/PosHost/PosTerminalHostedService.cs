@@ -63,7 +63,7 @@ namespace Ralsafen.Pay.Services.HostedServices.PosHost
        Message = "Device with id {DeviceId} can not process void receipt for {BookingId}")]
     private partial void LogThereIsNoCardValue(Guid deviceId, int bookingId);
     [LoggerMessage(EventId = 5, Level = LogLevel.Warning, SkipEnabledCheck = true, Message = "Reconnecting to gambit")]
-    private partial void LogReconnectig();
+    private partial void LogReconnecting();
 
     [LoggerMessage(EventId = 6, Level = LogLevel.Information, SkipEnabledCheck = true, Message = "Reconnected to gambit")]
     private partial void LogReconnected();
@@ -279,7 +279,7 @@ namespace Ralsafen.Pay.Services.HostedServices.PosHost
       }
       _applicationContext.ConfigurationChanged += _applicationContext_ConfigurationChanged;
       _applicationContext.DeviceSaved += _applicationContext_DeviceSaved;
-      _applicationContext.RestartPosHost += RestartPostHost;
+      _applicationContext.RestartPosHost += RestartPosHost;
       await InitializeAsync(cancellationToken).ConfigureAwait(false);
 
       // The monitor is started without awaiting and runs until StopAsync cancels this linked
@@ -297,7 +297,7 @@ namespace Ralsafen.Pay.Services.HostedServices.PosHost
     /// Running operations are cancelled and the old hub is disposed before a new hub is built, so
     /// handlers from the old connection do not keep firing.
     /// </summary>
-    private async void RestartPostHost(object? sender, EventArgs e)
+    private async void RestartPosHost(object? sender, EventArgs e)
     {
       _posTerminalOperationBroker.CancelAll();
       await StopHubAsync(true);
@@ -367,7 +367,7 @@ namespace Ralsafen.Pay.Services.HostedServices.PosHost
     /// </summary>
     private Task _hub_Reconnecting(Exception? arg)
     {
-      LogReconnectig();
+      LogReconnecting();
       _posTerminalOperationBroker.CancelAll();
       return Task.CompletedTask;
     }
@@ -392,7 +392,7 @@ namespace Ralsafen.Pay.Services.HostedServices.PosHost
       await StopHubAsync(false);
       _applicationContext.ConfigurationChanged -= _applicationContext_ConfigurationChanged;
       _applicationContext.DeviceSaved -= _applicationContext_DeviceSaved;
-      _applicationContext.RestartPosHost -= RestartPostHost;
+      _applicationContext.RestartPosHost -= RestartPosHost;
       if (_monitor is not null)
       {
         try
