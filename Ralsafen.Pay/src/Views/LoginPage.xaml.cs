@@ -52,7 +52,7 @@ public partial class LoginPage : Page
         // return first.
         if (_context!.User == null)
         {
-            IsLooginNeeded();
+            IsLoginNeeded();
             return;
         }
 
@@ -71,7 +71,7 @@ public partial class LoginPage : Page
         NeedDevices.Visibility = Visibility.Visible;
     }
 
-    private void IsLooginNeeded()
+    private void IsLoginNeeded()
     {
         HideAll();
         NeedLogin.Visibility = Visibility.Visible;
