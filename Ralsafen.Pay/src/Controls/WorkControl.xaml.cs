@@ -95,7 +95,7 @@ public partial class WorkControl : UserControl
     {
         if (d is WorkControl control)
         {
-            control.AllingVisability(e.NewValue as FiscalPrinterFamily);
+            control.AlignVisibility(e.NewValue as FiscalPrinterFamily);
         }
     }
 
@@ -103,7 +103,7 @@ public partial class WorkControl : UserControl
     /// A null family shows every button. Otherwise each control stays visible only when the family
     /// reports support for it.
     /// </summary>
-    private void AllingVisability(FiscalPrinterFamily family)
+    private void AlignVisibility(FiscalPrinterFamily family)
     {
         VoidCheckButton.Visibility = family == null || family.VoidCheckSupport ? Visibility.Visible : Visibility.Collapsed;
         DuplicateCheckButton.Visibility = family == null || family.DuplicateCheckSupport ? Visibility.Visible : Visibility.Collapsed;
