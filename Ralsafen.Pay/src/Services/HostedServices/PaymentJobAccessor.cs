@@ -65,8 +65,7 @@ public class PaymentJobAccessor : IDisposable, IAsyncDisposable
         // The name is used only when the entry is created; later calls with another cashier get
         // the existing processor. Under concurrent calls the factory may run more than once, but
         // only one instance is stored and returned to every caller.
-        var pair = _pairs.GetOrAdd(key, (k) => new PaymentJobProcessors(item, name)); ;
-        return pair;
+        return _pairs.GetOrAdd(key, (k) => new PaymentJobProcessors(item, name));
     }
 
     /// <summary>
