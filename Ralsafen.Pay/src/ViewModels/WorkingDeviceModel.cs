@@ -90,10 +90,9 @@ public partial class WorkingDeviceModel : ObservableObject
         _notificationListViewModel = Ioc.Default.GetRequiredService<NotificationListViewModel>();
 
         _paymentJobProcessors = _paymentJobAccessor.Get(device);
-        var paymentJobProcessors = _paymentJobProcessors;
         // Reflects a job already running for this device, so reopening the view does not show a
         // running device as stopped.
-        Started = paymentJobProcessors is not null && paymentJobProcessors.Status == PaymentJobStatus.Started;
+        Started = _paymentJobProcessors is not null && _paymentJobProcessors.Status == PaymentJobStatus.Started;
         // Cashier precedence: the running job's cashier, then the one stored on the device, then
         // the logged-in user's short name.
         CurrentCashier = _paymentJobProcessors?.CurrentCashier ?? _device.CurrentCashier ?? _context.User?.GetShortName();
