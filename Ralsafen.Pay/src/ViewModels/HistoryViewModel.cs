@@ -87,8 +87,7 @@ namespace Ralsafen.Pay.ViewModels
         [RelayCommand(IncludeCancelCommand = true)]
         private async Task Load(CancellationToken cancellationToken)
         {
-            var items = await _queryService.GetAllAsync(SelectedDevice?.Id,Page,_size, cancellationToken);
-            Reports = items;
+            Reports = await _queryService.GetAllAsync(SelectedDevice?.Id,Page,_size, cancellationToken);
         }
     }
 }
