@@ -353,7 +353,7 @@ public sealed class PaymentJobProcessors : IDisposable, IAsyncDisposable {
         // Dispose blocks on the asynchronous dispose of the hub connection and does not remove the
         // driver or fire a stop event, unlike Stop.
         Interlocked.Exchange(ref _status, (int)PaymentJobStatus.Stop);
-        (_hubConnection as IAsyncDisposable)?.DisposeAsync().AsTask().GetAwaiter().GetResult();
+        _hubConnection?.DisposeAsync().AsTask().GetAwaiter().GetResult();
     }
 
     public async ValueTask DisposeAsync()
