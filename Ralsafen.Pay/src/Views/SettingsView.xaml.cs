@@ -3,7 +3,7 @@ using System.Windows.Controls;
 using CommunityToolkit.Mvvm.DependencyInjection;
 using Wpf.Ui.Controls;
 using Ralsafen.Pay.ViewModels;
-using ft = Ralsafen.Pay.Properties.Strings;
+using Ralsafen.Pay.Properties;
 
 namespace Ralsafen.Pay.Views;
 
@@ -30,9 +30,9 @@ public partial class SettingsView : Page
         // HasErrors is read after the save, so it reflects that save's validation.
         if (vm.HasErrors)
         {
-            await snackbar.ShowAsync(ft.Error, ft.ValidationError);
+            await snackbar.ShowAsync(Strings.Error, Strings.ValidationError);
             return;
         }
-        await snackbar.ShowAsync(ft.Success, ft.SuccessSaved);
+        await snackbar.ShowAsync(Strings.Success, Strings.SuccessSaved);
     }
 }
