@@ -157,7 +157,7 @@ namespace Ralsafen.Pay.Services.HostedServices.PosHost
     }
     private async Task<List<PosTerminalDto>> GetAllActivePosTerminals(PosTerminalHost host)
     {
-      var _result = new List<PosTerminalDto>();
+      var result = new List<PosTerminalDto>();
       // Only terminals that exist locally and start successfully are reported to the server as
       // active.
       foreach (var item in host.PosTerminals)
@@ -167,11 +167,11 @@ namespace Ralsafen.Pay.Services.HostedServices.PosHost
         {
           if (await _posTerminalCommands.StartAsync(device.Id))
           {
-            _result.Add(item);
+            result.Add(item);
           }
         }
       }
-      return _result;
+      return result;
     }
 
     private async Task SyncHost()
