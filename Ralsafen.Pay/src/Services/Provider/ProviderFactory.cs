@@ -32,9 +32,9 @@ namespace Ralsafen.Pay.Services.Provider
         public IDriver? Get(Device device)
         {
             DeviceDescriptor key = new(device);
-            if (_providers.TryGetValue(key, out IDriver? device1))
+            if (_providers.TryGetValue(key, out IDriver? driver))
             {
-                return device1;
+                return driver;
             }
             return null;
         }
@@ -53,9 +53,9 @@ namespace Ralsafen.Pay.Services.Provider
             DeviceDescriptor key = new(device);
             // An existing cached driver is returned without being validated or started again, even
             // when validateOnly is set.
-            if (_providers.TryGetValue(key, out IDriver? pr))
+            if (_providers.TryGetValue(key, out IDriver? cached))
             {
-                return pr;
+                return cached;
             }
             var provider = CreateDriver(device);
             // validateOnly only checks reachability; Start brings the driver into use.
