@@ -101,13 +101,13 @@ namespace Ralsafen.Payment.Core.Application.Driver
 
         public async Task<ShiftStatus> GetShiftStatus()
         {
-            var s = await _vchasnoProvider.StatusAsync();
+            var status = await _vchasnoProvider.StatusAsync();
             // Without a status the Work screen keeps the totals it shows.
-            if (s?.Info is null) return null!;
+            if (status?.Info is null) return null!;
             return new ShiftStatus
             {
-                Cash = s.Info.Safe,
-                OpenedAt = s.Info.OpenedAt !
+                Cash = status.Info.Safe,
+                OpenedAt = status.Info.OpenedAt !
             };
         }
         public async Task<DriverPaymentResult> Print(PaymentTask task, PrintingOptions options, CancellationToken cancellationToken = default)
@@ -177,14 +177,14 @@ namespace Ralsafen.Payment.Core.Application.Driver
 
             // Sign picks the direction: -50 becomes a 50 cash-out, 50 a cash-in, and 0 sends
             // nothing and passes null on.
-            var x = sum switch
+            var response = sum switch
             {
                 0 => null,
                 < 0 => await _vchasnoProvider.ServiceOutAsync((decimal)(sum * -1)),
                 _ => await _vchasnoProvider.ServiceInAsync((decimal)sum),
             };
 
-            return DriverResult.FromVchasno(x);
+            return DriverResult.FromVchasno(response);
         }
 
         /// <summary>
